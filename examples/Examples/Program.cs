@@ -1,7 +1,17 @@
 // One short example for each library, chosen by the first argument (see README.md).
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
 using CyroDor;
+using Emgu.CV;
+using Emgu.CV.Structure;
+using Kitware.VTK;
+using MiteRex;
+using SeldeTia.Imaging.VolumeRendering;
+using SeldeTia.Properties;
 using Syncfusion.Themes.IndigoTheme.WPF;
 
 namespace Examples
@@ -21,10 +31,83 @@ namespace Examples
                     return 0;
                 case "ui":
                     return Ui();
+                case "split" when args.Length > 3:
+                    return Split(args[1], args[2], args[3]);
+                case "volume" when args.Length > 1:
+                    return Volume(args[1]);
                 default:
-                    Console.WriteLine("usage: Examples theme KEY | ui");
+                    Console.WriteLine("usage: Examples theme KEY | ui | split FOLDER OUT1 OUT2 | volume FOLDER");
                     return 1;
             }
+        }
+
+        // Writes count 64x48 slices of a white disc growing on black, when the folder does not exist yet.
+        static void SampleStack(string folder, int count)
+        {
+            if (Directory.Exists(folder))
+            {
+                return;
+            }
+            Directory.CreateDirectory(folder);
+            for (int i = 0; i < count; i++)
+            {
+                Image<Gray, byte> slice = new Image<Gray, byte>(64, 48, new Gray(0));
+                for (int y = 0; y < 48; y++)
+                {
+                    for (int x = 0; x < 64; x++)
+                    {
+                        if ((x - 32) * (x - 32) + (y - 24) * (y - 24) <= (3 + 2 * i) * (3 + 2 * i))
+                        {
+                            slice[y, x] = new Gray(255);
+                        }
+                    }
+                }
+                slice.Save(Path.Combine(folder, "slice" + i.ToString("000") + ".jpg"));
+            }
+        }
+
+        static int Split(string folder, string out1, string out2)
+        {
+            SampleStack(Path.Combine(folder, "stack000"), 6);
+            StackTools.SplitMontageImages split = new StackTools.SplitMontageImages();
+            split.Events.UpdateInvoked += (s, e) => Console.WriteLine(e);
+            split.Events.CompleteInvoked += (s, e) => Console.WriteLine(e);
+            // TOP_BOTTOM: the first 3 images of each subfolder go to OUT1, the rest to OUT2.
+            split.SplitFolders(folder, 3, 0, out1, out2, "Top", "Bottom", SplitMode.TOP_BOTTOM);
+            foreach (string file in new[] { out1, out2 }.Where(Directory.Exists).SelectMany(o => Directory.GetFiles(o, "*", SearchOption.AllDirectories)).OrderBy(f => f))
+            {
+                Console.WriteLine(file);
+            }
+            return 0;
+        }
+
+        static int Volume(string folder)
+        {
+            SampleStack(folder, 8);
+            vtkRenderWindow window = vtkRenderWindow.New();
+            window.AddRenderer(vtkRenderer.New());
+            Renderer renderer = new Renderer(window);
+            renderer.init();
+            VolumeRendering.RenderingInformation info = new VolumeRendering.RenderingInformation
+            {
+                FilePath = folder,
+                TempSaveFolder = Path.Combine(Path.GetTempPath(), "calleno-volume-temp"),
+                UseTempFolder = true,
+                AutoProcessImages = true,
+                X = 0.5, Y = 0.5, Z = 2, ImageSkip = 1
+            };
+            // Half-size processed copies go to the temp folder, then the volume is built from them.
+            renderer.NewRender(info, 0.5M);
+            string[] done = { "Images processed", "No new images", "Waiting for more images" };
+            while (!done.Contains(renderer.Status))
+            {
+                Thread.Sleep(100);
+            }
+            Console.WriteLine(renderer.Status);
+            renderer.AddMeasuringTool(new[] { true, true, true });
+            Console.WriteLine("slices: " + info.ImageWidth + " x " + info.ImageHeight + " px");
+            Console.WriteLine("volume (microns): " + string.Join(" x ", renderer.GetVolumeDimensions()));
+            return 0;
         }
 
         static int Ui()

@@ -64,15 +64,6 @@ namespace Emgu.Util
     }
 }
 
-namespace System.Runtime.CompilerServices
-{
-    // Lets the compiler emit Emgu.CV's module initializer on net48.
-    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
-    internal sealed class ModuleInitializerAttribute : Attribute
-    {
-    }
-}
-
 namespace Emgu.CV.OCR
 {
     // The parts import this namespace and use nothing from it.
@@ -227,38 +218,6 @@ namespace Emgu.CV
         internal static string FilePath(string path)
         {
             return Path.DirectorySeparatorChar == '/' ? path.Replace('\\', '/') : path;
-        }
-    }
-
-    #endregion
-
-    #region Native library
-
-    /// <summary>
-    /// Loads OpenCvSharp's native library from the folder this assembly was copied to, before any call needs it.
-    /// A test runner that shadow-copies the assemblies elsewhere would otherwise leave Mono without it.
-    /// </summary>
-    internal static class NativeLibrary
-    {
-        private const int RTLD_NOW = 2;
-        private const int RTLD_GLOBAL = 0x100;
-
-        [DllImport("libdl.so.2")]
-        private static extern IntPtr dlopen(string fileName, int flags);
-
-        [System.Runtime.CompilerServices.ModuleInitializer]
-        internal static void Load()
-        {
-            if (Path.DirectorySeparatorChar != '/')
-            {
-                return;
-            }
-            string folder = Path.GetDirectoryName(new Uri(typeof(NativeLibrary).Assembly.CodeBase).LocalPath);
-            string library = Path.Combine(folder, "libOpenCvSharpExtern.so");
-            if (File.Exists(library))
-            {
-                dlopen(library, RTLD_NOW | RTLD_GLOBAL);
-            }
         }
     }
 

@@ -17,7 +17,7 @@ namespace MiteRex.HighLevelDeviceControl
         public delegate void Error(object sender, EventArgs e);
         public event Error MotorError;
         private delegate void LineReceivedEvent(string line);
-        public MotorProperties Properties;
+        public MotorProperties Properties = new MotorProperties(0, "");
         private SerialPort xyStagePort;
 
         public XYStage()
@@ -29,8 +29,6 @@ namespace MiteRex.HighLevelDeviceControl
             int Result = 0;
             if (Properties.isConnected == false)
             {
-                // Properties is read before it is assigned here, so it must already exist on the
-                // first call.
                 xyStagePort = new SerialPort(COMPORT, 38400, Parity.None, 8, StopBits.One);
                 xyStagePort.ReadTimeout = 1000;
                 Result = XY.init(ref ID_ERROR, xyStagePort);

@@ -17,7 +17,7 @@ namespace MiteRex.HighLevelDeviceControl
         private LinR256 R256 = new LinR256();
 
         private SerialPort zStagePort;
-        public ZStageProperties Properties;
+        public ZStageProperties Properties = new ZStageProperties(0, "");
         /// <summary>
         /// ZSliceSize times Sections divided by 1000. For example, slices of 50 times 200 sections
         /// give 10.
@@ -33,8 +33,6 @@ namespace MiteRex.HighLevelDeviceControl
         public int Init(decimal StepSize, ref string ID_ERROR, string COMPORT)
         {
             int Result = 0;
-            // Properties must already exist before the first call, because it is read here before
-            // it is replaced.
             if (!Properties.isConnected)
             {
                 zStagePort = new SerialPort(COMPORT, 9600, Parity.None, 8, StopBits.One);

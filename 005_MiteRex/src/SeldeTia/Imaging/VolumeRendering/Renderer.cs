@@ -377,7 +377,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
             }
             else
             {
-                this.tempVolume.GetProperty().DisableGradientOpacityOff();
+                this.tempVolume.GetProperty().DisableGradientOpacityOn();
             }
 
             this.RenderWindow.Render();
