@@ -536,7 +536,7 @@ public class ImageProcessor
         return claheSize;
     }
 
-    public int RemoveImage(string Error, int index = 0, string ImagePath = null)
+    public int RemoveImage(ref string Error, int index = 0, string ImagePath = null)
     {
         var flag = 0;
         // Removal happens only while more than one entry exists, so this method never empties the

@@ -6,6 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using CyroDor;
+using DalriTix;
+using DalriTix.Util;
 using Emgu.CV;
 using Emgu.CV.Structure;
 using Kitware.VTK;
@@ -31,14 +33,54 @@ namespace Examples
                     return 0;
                 case "ui":
                     return Ui();
+                case "process" when args.Length > 2:
+                    return Process(args[1], args[2]);
                 case "split" when args.Length > 3:
                     return Split(args[1], args[2], args[3]);
                 case "volume" when args.Length > 1:
                     return Volume(args[1]);
                 default:
-                    Console.WriteLine("usage: Examples theme KEY | ui | split FOLDER OUT1 OUT2 | volume FOLDER");
+                    Console.WriteLine("usage: Examples theme KEY | ui | process FOLDER OUT | split FOLDER OUT1 OUT2 | volume FOLDER");
                     return 1;
             }
+        }
+
+        static int Process(string folder, string output)
+        {
+            ImageProcessor processor = new ImageProcessor();
+            string error = "";
+            AutoResetEvent processed = new AutoResetEvent(false);
+            processor.ImageProcessed += () => processed.Set();
+            if (processor.SetNewPath(folder, ref error) != 0 || processor.SetCurrentImage(processor.Images[0], ref error, true) != 0)
+            {
+                Console.WriteLine(error);
+                return 1;
+            }
+            processed.WaitOne();
+            Console.WriteLine("first image: " + processor.CurrentImageName + " " + processor.Resolution);
+            processor.Brightness(false, 0, true, 20);
+            processed.WaitOne();
+            processor.Clahe(true, processor.GetClaheGridSize(2), 2);
+            processed.WaitOne();
+
+            // ProcessStack saves only into a folder that already exists.
+            Directory.CreateDirectory(output);
+            ManualResetEvent saved = new ManualResetEvent(false);
+            processor.ImageProcessorSaveWorker.RunWorkerCompleted += (sender, e) =>
+            {
+                if (e.Error != null)
+                {
+                    Console.WriteLine(e.Error.Message);
+                }
+                saved.Set();
+            };
+            processor.ProcessStack(new SavingInformation(output, MiteRex.Properties.ImgType.bmp, "processed"));
+            saved.WaitOne();
+            foreach (string file in Directory.GetFiles(output).OrderBy(f => f))
+            {
+                Console.WriteLine("written: " + file);
+            }
+            return 0;
         }
 
         // Writes count 64x48 slices of a white disc growing on black, when the folder does not exist yet.
