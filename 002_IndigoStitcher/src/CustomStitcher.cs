@@ -293,6 +293,7 @@ namespace IndigoStitcher
                     ImageColsPose[SelectedCol].Y,
                     false
         ));
+            UpdatePreviewIsBusy(false);
 
         }
 

@@ -1,4 +1,5 @@
 using Emgu.CV.Util;
+using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Drawing;
 
@@ -6,10 +7,10 @@ namespace IndigoStitcher
 {
     public class IndigoStitchingDetails
     {
-        private List<List<VectorOfPoint>> RowTranslations = new List<List<VectorOfPoint>>();
-        private List<List<PointF[]>> DestPointsRow = new List<List<PointF[]>>();
-        private List<PointF[]> DestPointsCol = new List<PointF[]>();
-        private List<VectorOfPoint> ColTranslations = new List<VectorOfPoint>();
+        [JsonProperty] private List<List<VectorOfPoint>> RowTranslations = new List<List<VectorOfPoint>>();
+        [JsonProperty] private List<List<PointF[]>> DestPointsRow = new List<List<PointF[]>>();
+        [JsonProperty] private List<PointF[]> DestPointsCol = new List<PointF[]>();
+        [JsonProperty] private List<VectorOfPoint> ColTranslations = new List<VectorOfPoint>();
 
         private List<int> ColRotations = new List<int>();
         private List<List<int>> RowRotations = new List<List<int>>();

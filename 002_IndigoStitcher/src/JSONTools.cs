@@ -18,10 +18,8 @@ namespace IndigoStitcher
                     File.Delete(SavePath);
 
                 IndigoStitchingDetails stitchingDetails = Class;
-                // The details are wrapped under a property named IndigoStitchingDetails before
-                // serializing.
-                var radCollectionObj = new { IndigoStitchingDetails = stitchingDetails };
-                var json = JsonConvert.SerializeObject(radCollectionObj);
+                // The details are serialized as they are, the shape CollectStitcherJSON reads.
+                var json = JsonConvert.SerializeObject(stitchingDetails);
                 using (StreamWriter sw = new StreamWriter(SavePath, true))
                 {
                     sw.WriteLine(json.ToString());

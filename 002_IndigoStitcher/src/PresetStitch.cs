@@ -186,8 +186,8 @@ namespace IndigoStitcher
             DataContractSerializer serializer = new DataContractSerializer(typeof(PresetStitchVariables));
             try
             {
-                // Opening a reader here only checks that the file can be opened; the file is read
-                // again below.
+                // A new reader opens nothing; a missing or unreadable file throws below and the
+                // catch returns false.
                 using (XmlTextReader reader = new XmlTextReader(TransformationsFilePath))
                 {
                     worked = true;
@@ -206,7 +206,7 @@ namespace IndigoStitcher
             }
             catch
             {
-
+                worked = false;
             }
 
             return worked;
@@ -241,7 +241,7 @@ namespace IndigoStitcher
                 }
                 catch
                 {
-
+                    worked = false;
                 }
             }
             return worked;

@@ -196,7 +196,7 @@ namespace IndigoStitcher
 
             // Raised after the handlers are removed, so a subscriber can start another run
             // straight away.
-            BackgroundWorkerImagesSaved();
+            UpdateWorkerSaved();
         }
         /// <summary>
         /// Bundles the arguments, because RunWorkerAsync takes only one object.
@@ -706,19 +706,19 @@ namespace IndigoStitcher
                 Image<Bgr, Byte> Blended = new Image<Bgr, byte>(0, 0);
 
                 Transformed = new Image<Bgr, Byte>(MergedxPixels, MergedyPixels);
-                Rectangle rect = new Rectangle(Point.Empty, ReferenceImage.Size); // destination rectange takes the size of the reference and starts at 0,0
+                Rectangle rect = new Rectangle(Point.Empty, MovingImage.Size); // destination rectange takes the size of the moving image and starts at 0,0
                 PointF[] pts = new PointF[] {
 
                             new PointF(rect.Left, rect.Bottom), new PointF(rect.Right,rect.Bottom),new PointF(rect.Right,rect.Top),
                             new PointF(rect.Left, rect.Top)
                         };
                 // The corners of the moving image, shifted by the transform. They map onto the
-                // reference rectangle, which gives a pure translation.
+                // moving image's own rectangle, which gives a pure translation.
                 PointF[] ptsStart = new PointF[]
                                 {
                             //input nudge
-                             new PointF(XTRANSFORM,MovingImage.Height+ YTRANSFROM), new PointF(ReferenceImage.Width+ XTRANSFORM,MovingImage.Height + YTRANSFROM),
-                             new PointF(ReferenceImage.Width+ XTRANSFORM,YTRANSFROM),new PointF(XTRANSFORM,YTRANSFROM),
+                             new PointF(XTRANSFORM,MovingImage.Height+ YTRANSFROM), new PointF(MovingImage.Width+ XTRANSFORM,MovingImage.Height + YTRANSFROM),
+                             new PointF(MovingImage.Width+ XTRANSFORM,YTRANSFROM),new PointF(XTRANSFORM,YTRANSFROM),
                                 };
                 // Canvas height is the moving height plus |YTRANSFROM|. With height 600 and Y =
                 // -40 it is 640. The width works the same way: width 1000 and X = 50 give 1050.

@@ -273,7 +273,7 @@ namespace IndigoStitcher
                             catch { Translation = null; }
                             if (Translation != null)
                             {
-                                int Rotation=ToolsOpenCV.GetRotation(Translation);
+                                double Rotation=ToolsOpenCV.GetRotation(Translation);
                                 // The running image grows with each pair. topLeft and poss carry
                                 // offsets from one call to the next, so the pairs must be
                                 // processed left to right.
@@ -357,7 +357,7 @@ namespace IndigoStitcher
                             
                             if (Translation != null)
                             {
-                                int Rotation = ToolsOpenCV.GetRotation(Translation);
+                                double Rotation = ToolsOpenCV.GetRotation(Translation);
 
                                 firstimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
                                             firstimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
@@ -554,6 +554,7 @@ namespace IndigoStitcher
                         if (ReversedPath)
                         {
                             ToolsOpenCV.MirrorImage(ref fimage);
+                            ToolsOpenCV.MirrorImage(ref nextimage);
                         }
                        
                        
@@ -698,11 +699,11 @@ namespace IndigoStitcher
         /// as the preset: RowTranslations[row] needs one entry per neighbouring pair in each row.
         /// No CLAHE is applied here, so the output keeps the original contrast.
         /// </summary>
-        private List<Image<Gray, byte>> ApplyRowTransform(List<List<string>> ImageMatrix)
+        private List<Image<Gray, byte>> ApplyRowTransform(List<List<string>> ImageMatrix, int FirstRow = 0)
         {
             CurrentWarperDetailsPos = 0;
             List<Image<Gray, byte>> OutputRows = new List<Image<Gray, byte>>();
-            int CurrentRow = 0;
+            int CurrentRow = FirstRow;
             try
             {
                 foreach (var row in ImageMatrix)
@@ -884,7 +885,7 @@ namespace IndigoStitcher
                 // console, and null is returned.
                 SingleRow.Add(ImagRows[Row]);
                 ImageCount = Tools.GetImageCountFromList(SingleRow);
-                return ApplyRowTransform(SingleRow)[0];
+                return ApplyRowTransform(SingleRow, Row)[0];
                 
 
             }
@@ -901,8 +902,8 @@ namespace IndigoStitcher
         public void ApplyStichAsIs(string Path)
         {
             Console.WriteLine("Applying stitch as is");
-            ImageCount = Tools.GetImageCountFromList(ImageRows);
             ImageRows = Tools.GetRowPaths(Path, PresetStitchVariables.ImagesPerRow, PresetStitchVariables.VerticalReverse);
+            ImageCount = Tools.GetImageCountFromList(ImageRows);
             TransfromBackgroundWorker = new BackgroundWorker();
             TransfromBackgroundWorker.DoWork += TransfromBackgroundWorker_DoWork;
             ApplyStitchPath = Path;
@@ -1568,10 +1569,10 @@ namespace IndigoStitcher
                 output.SetField(TiffTag.FILLORDER, new object[] { FillOrder.MSB2LSB });
 
                 // Resolution tags are written only when both values have been set away from -1,
-                // and the unit is millimetres.
+                // and the unit is centimetres.
                 if(ResX!=-1 && ResY!=-1)
                 {
-                    output.SetField(TiffTag.RESOLUTIONUNIT, new object[] { ResUnit.MILLIMETER });
+                    output.SetField(TiffTag.RESOLUTIONUNIT, new object[] { ResUnit.CENTIMETER });
                     output.SetField(TiffTag.XRESOLUTION, new object[] { ResX });
                     output.SetField(TiffTag.YRESOLUTION, new object[] { ResY });
                 }

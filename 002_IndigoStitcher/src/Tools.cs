@@ -49,7 +49,7 @@ namespace IndigoStitcher
         /// <param name="Folder"></param>
         /// <param name="Create"></param>
         /// <returns></returns>
-        public static bool CheckIfFolderExists(string Folder, bool Create)
+        public static bool CheckIfFolderExists(string Folder, bool Create = false)
         {
             // Returns whether the folder existed before the call, so a folder created here still
             // reports false.
@@ -166,7 +166,7 @@ namespace IndigoStitcher
         /// <param name="Reverse2"></param>
         /// <param name="RestrictRows"></param>
         /// <returns></returns>
-        public static List<List<string>> GetRowPaths(string ParentPath, int ImagesPerRow, bool Reverse, bool Reverse2 = false, int RestrictRows = -1)
+        public static List<List<string>> GetRowPaths(string ParentPath, int ImagesPerRow, bool Reverse = false, bool Reverse2 = false, int RestrictRows = -1)
         {
             List<string> _slImagesFolder = new List<string>();
             Console.WriteLine("Loading Images...");

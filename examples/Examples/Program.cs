@@ -9,7 +9,10 @@ using CyroDor;
 using DalriTix;
 using DalriTix.Util;
 using Emgu.CV;
+using Emgu.CV.Features2D;
 using Emgu.CV.Structure;
+using Emgu.CV.Util;
+using IndigoStitcher;
 using Kitware.VTK;
 using MiteRex;
 using SeldeTia.Imaging.VolumeRendering;
@@ -39,8 +42,10 @@ namespace Examples
                     return Split(args[1], args[2], args[3]);
                 case "volume" when args.Length > 1:
                     return Volume(args[1]);
+                case "stitch" when args.Length > 3:
+                    return Stitch(args[1], int.Parse(args[2]), args[3]);
                 default:
-                    Console.WriteLine("usage: Examples theme KEY | ui | process FOLDER OUT | split FOLDER OUT1 OUT2 | volume FOLDER");
+                    Console.WriteLine("usage: Examples theme KEY | ui | process FOLDER OUT | split FOLDER OUT1 OUT2 | volume FOLDER | stitch FOLDER PERROW OUT");
                     return 1;
             }
         }
@@ -149,6 +154,73 @@ namespace Examples
             renderer.AddMeasuringTool(new[] { true, true, true });
             Console.WriteLine("slices: " + info.ImageWidth + " x " + info.ImageHeight + " px");
             Console.WriteLine("volume (microns): " + string.Join(" x ", renderer.GetVolumeDimensions()));
+            return 0;
+        }
+
+        // Writes two rows of perRow 320x240 tiles cut from random grey triangles, when the folder
+        // does not exist yet: each tile lies 80 px left of and 8 px above the one before it.
+        static void SampleTiles(string folder, int perRow)
+        {
+            if (Directory.Exists(folder))
+            {
+                return;
+            }
+            Directory.CreateDirectory(folder);
+            Random random = new Random(1);
+            Image<Gray, byte> texture = new Image<Gray, byte>(320 + 80 * perRow, 400 + 8 * perRow, new Gray(128));
+            for (int i = 0; i < texture.Width * texture.Height / 300; i++)
+            {
+                int x = random.Next(texture.Width), y = random.Next(texture.Height);
+                texture.FillConvexPoly(new[] { new Point(x, y), new Point(x + random.Next(-30, 30), y + random.Next(-30, 30)), new Point(x + random.Next(-30, 30), y + random.Next(-30, 30)) }, new Gray(random.Next(20, 256)));
+            }
+            for (int r = 0; r < 2; r++)
+            {
+                for (int t = 0; t < perRow; t++)
+                {
+                    texture.ROI = new Rectangle(80 * (perRow - 1 - t), 8 * perRow + 150 * r - 8 * t, 320, 240);
+                    texture.Copy().Save(Path.Combine(folder, "tile" + r + t.ToString("00") + ".bmp"));
+                }
+            }
+        }
+
+        static int Stitch(string folder, int perRow, string output)
+        {
+            SampleTiles(folder, perRow);
+            CustomStitcher stitcher = new CustomStitcher();
+            stitcher.LoadImages(folder, perRow);
+
+            // Tile 1 is matched against tile 0; its top-left corner is where tile 1 lies from tile 0,
+            // and half of that is the nudge at the stitcher's half scale.
+            Image<Gray, byte> first = new Image<Gray, byte>(stitcher.RowPaths[0][0]);
+            Image<Gray, byte> second = new Image<Gray, byte>(stitcher.RowPaths[0][1]);
+            Feature2D detector = null;
+            BFMatcher matcher = null;
+            IndigoStitcher.Tools.GetFeatureMatcher(Enums.FeatureFinders.ORB, ref detector, ref matcher);
+            PointF[] corners = null;
+            VectorOfPoint match = ToolsOpenCV.FeatureMatch(second, first, detector, matcher, ref corners);
+            if (match == null)
+            {
+                Console.WriteLine("tiles 0 and 1 do not match");
+                return 1;
+            }
+            Console.WriteLine("tile 1 lies at " + match[3] + " from tile 0");
+
+            // That nudge for every tile of every row; the rows are then joined on a worker.
+            stitcher.ImageRowsPose[0][1] = new Point(match[3].X / 2, match[3].Y / 2);
+            stitcher.SelectedRow = new[] { 0, 1 };
+            stitcher.ApplyCurrentRowToAllRow(false);
+            stitcher.ApplyAllRows();
+            while (stitcher.ImageRows.Count < stitcher.RowPaths.Count)
+            {
+                Thread.Sleep(50);
+            }
+            Directory.CreateDirectory(output);
+            for (int i = 0; i < stitcher.ImageRows.Count; i++)
+            {
+                string file = Path.Combine(output, "row" + i + ".bmp");
+                stitcher.ImageRows[i].Save(file);
+                Console.WriteLine("written: " + file + " " + stitcher.ImageRows[i].Width + "x" + stitcher.ImageRows[i].Height);
+            }
             return 0;
         }
 

@@ -195,12 +195,26 @@ namespace Emgu.CV
 
 namespace Emgu.CV.Util
 {
-    public class VectorOfPoint : UnmanagedObject
+    /// <summary>
+    /// Serializable as its point array, so IndigoStitchingDetails can write and read it as JSON.
+    /// </summary>
+    [Serializable]
+    public class VectorOfPoint : UnmanagedObject, System.Runtime.Serialization.ISerializable
     {
         private readonly List<Point> _Points = new List<Point>();
 
         public VectorOfPoint()
         {
+        }
+
+        protected VectorOfPoint(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            Push((Point[])info.GetValue("PointArray", typeof(Point[])));
+        }
+
+        public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+        {
+            info.AddValue("PointArray", ToArray());
         }
 
         public VectorOfPoint(Point[] values)
