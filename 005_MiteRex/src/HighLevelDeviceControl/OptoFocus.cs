@@ -50,10 +50,10 @@ namespace MiteRex.HighLevelDeviceControl
         public int Disconnect(ref string ID_ERROR)
         {
             int Result = 0;
-            // The connected flag is never cleared here, even when closing succeeds.
             if (Properties.isConnected)
             {
                 Result = optotune.CloseSession(ref ID_ERROR, OptoPort);
+                if (Result == 0) { Properties.isConnected = false; }
             }
             return Result;
         }

@@ -48,8 +48,7 @@ namespace MiteRex.Properties{
                     rVal[0] = Xposition;
                     rVal[1] = Yposition;
                     dict.Add(index, rVal);
-                    // Holds only the last inner index, Y-1, not the tile count.
-                    maxPosition = j;
+                    maxPosition = index;
                 }
             }
         }
