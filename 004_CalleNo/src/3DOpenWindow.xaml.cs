@@ -1,7 +1,7 @@
 using System;
 using System.Windows;
 using Syncfusion.Windows.Shared;
-using SeldeTia.Properties.VolumeRendering;
+using static SeldeTia.Properties.VolumeRendering;
 
 namespace CalleNo
 {

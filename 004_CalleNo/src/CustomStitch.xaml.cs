@@ -1,6 +1,5 @@
 using MiteRex.Properties;
 using SeldeTia.Util;
-using SeldeTia.Utilities;
 using Syncfusion.Windows.Controls.Input;
 using Syncfusion.Windows.Shared;
 using System.Windows;

@@ -1,7 +1,6 @@
 using Emgu.CV;
 using Emgu.CV.Structure;
 using Emgu.CV.OCR;
-using Syncfusion.Pdf.Parsing;
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -382,8 +381,8 @@ namespace CalleNo
             var indigoStitcher1 = e.Argument as IndigoStitcher.StitcherIndigo;
             // Rows 0 and 1 are stitched one after the other with the same blend settings, so they
             // can later be aligned to each other as two tiles.
-            var img1 = indigoStitcher.ApplyStitchRow(Path, 0, (int)this.MainViewModel.RowBlending, (int)this.MainViewModel.ColBlending, this.MainViewModel.RowBlendingEnabled, this.MainViewModel.ColBlendingEnabled, (IndigoStitcher.Enums.GrayColours)this.MainViewModel.BGColour);
-            var img2 = indigoStitcher.ApplyStitchRow(Path, 1, (int)this.MainViewModel.RowBlending, (int)this.MainViewModel.ColBlending, this.MainViewModel.RowBlendingEnabled, this.MainViewModel.ColBlendingEnabled, (IndigoStitcher.Enums.GrayColours)this.MainViewModel.BGColour);
+            var img1 = indigoStitcher.ApplyStitchRow(Path, 0, (int)this.MainViewModel.ColBlending, (int)this.MainViewModel.RowBlending, this.MainViewModel.RowBlendingEnabled, this.MainViewModel.ColBlendingEnabled, (IndigoStitcher.Enums.GrayColours)this.MainViewModel.BGColour);
+            var img2 = indigoStitcher.ApplyStitchRow(Path, 1, (int)this.MainViewModel.ColBlending, (int)this.MainViewModel.RowBlending, this.MainViewModel.RowBlendingEnabled, this.MainViewModel.ColBlendingEnabled, (IndigoStitcher.Enums.GrayColours)this.MainViewModel.BGColour);
 
 
             // If either row fails, nothing is swapped in and the earlier rows and canvas stay as
@@ -771,11 +770,11 @@ namespace CalleNo
 
 
 
-                IndigoStitcher.Tools.GetFeatureMatcher(IndigoStitcher.Enums.FeatureFinders.SIFT, out descriptor, out matcher);
+                IndigoStitcher.Tools.GetFeatureMatcher(IndigoStitcher.Enums.FeatureFinders.SURF, ref descriptor, ref matcher);
                 PointF[] OutputMatches = new PointF[4];
                 // img2 and img1 are the grayscale tiles from SetupRows, or the swapped rows after
                 // a row stitch, so the match always runs on the pair shown on the canvas.
-                var TempImg = IndigoStitcher.ToolsOpenCV.FeatureMatch(img2, img1, descriptor, matcher, out OutputMatches);
+                var TempImg = IndigoStitcher.ToolsOpenCV.FeatureMatch(img2, img1, descriptor, matcher, ref OutputMatches);
                 if (TempImg != null)
                 {
                     StringBuilder sb = new StringBuilder();

@@ -7,12 +7,6 @@ using Syncfusion.Windows.Shared;
 
 // PDF VIEWER
 using Syncfusion.Windows.PdfViewer;
-using Syncfusion.Pdf;
-using Syncfusion.Drawing;
-using Syncfusion.Pdf.Grid;
-using Syncfusion.Pdf.Graphics;
-using Syncfusion.Pdf.Tables;
-using Syncfusion.SfBusyIndicator.WPF;
 using System.Windows.Threading;
 using System.ComponentModel;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
 using System.Windows;
-using Syncfusion.Pdf;
-using Syncfusion.Pdf.Grid;
 using System.Windows.Forms;
 
 using Syncfusion.Windows.Shared;
@@ -310,8 +308,8 @@ namespace CalleNo
         {
             if (ServiceNotePDFMaker != null)
             {
-                updnExpensesHours.Text = ServiceNotePDFMaker.Expenses[(int)updnCurrentExpensesRow.Value].Cost;
                 tbExpensesTask.Text = ServiceNotePDFMaker.Expenses[(int)updnCurrentExpensesRow.Value].Description;
+                updnExpensesHours.Text = ServiceNotePDFMaker.Expenses[(int)updnCurrentExpensesRow.Value].Cost;
             }
         }
         /// <summary>

@@ -1,0 +1,4 @@
+// Stand-in for the Syncfusion PDF viewer assembly: maps its namespace to the Syncfusion XAML namespace URI.
+using System.Windows.Markup;
+
+[assembly: XmlnsDefinition("http://schemas.syncfusion.com/wpf", "Syncfusion.Windows.PdfViewer")]
