@@ -523,7 +523,7 @@ namespace CalleNo
             this.Dispatcher.Invoke(() => imgResult.Source = ConvertBitmapToBitmapSource(e.ToBitmap()));
         }
 
-        private BitmapSource ConvertBitmapToBitmapSource(Bitmap bitmap)
+        internal static BitmapSource ConvertBitmapToBitmapSource(Bitmap bitmap)
         {
             using (MemoryStream stream = new MemoryStream())
             {
