@@ -82,40 +82,15 @@ namespace Emgu.CV
     /// <summary>
     /// Stands in for OpenCV's UMat; here its data stays in an ordinary OpenCvSharp Mat.
     /// </summary>
-    public class UMat : UnmanagedObject, IInputOutputArray, ICvArray
+    public class UMat : Mat
     {
         public enum Usage
         {
             Default = 0
         }
 
-        private readonly Cv.Mat _Inner = new Cv.Mat();
-
         public UMat(Usage usage)
         {
-        }
-
-        public InputArray GetInputArray()
-        {
-            return CvArrays.Info(_Inner);
-        }
-
-        Cv.Mat ICvArray.GetMat()
-        {
-            return CvArrays.Header(_Inner);
-        }
-
-        void ICvArray.SetMat(Cv.Mat m)
-        {
-            m.CopyTo(_Inner);
-        }
-
-        protected override void DisposeObject(bool disposing)
-        {
-            if (disposing)
-            {
-                _Inner.Dispose();
-            }
         }
     }
 
