@@ -198,8 +198,9 @@ namespace CalleNo
         private void btnSaveImages_Click(object sender, RoutedEventArgs e)
         {
             ImageSaveWindow saveWindow = new ImageSaveWindow();
-            // ImageSaveWindow casts the selected index to ImgType, so the names go in enum order.
-            saveWindow.cmbFileFormat.ItemsSource = Enum.GetNames(typeof(MiteRex.Properties.ImgType));
+            // ImageSaveWindow casts the selected index to ImgType, so the formats go in enum order.
+            // Bitmap is left out: it is the renderer's setting, and no image is saved as .Bitmap.
+            saveWindow.cmbFileFormat.ItemsSource = new[] { MiteRex.Properties.ImgType.jpg, MiteRex.Properties.ImgType.bmp, MiteRex.Properties.ImgType.TIF };
             saveWindow.cmbFileFormat.SelectedIndex = 0;
             saveWindow.CurrentDirectory = ImageProcessor.ImageFolderPath;
             saveWindow.ShowDialog();

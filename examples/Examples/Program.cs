@@ -115,7 +115,10 @@ namespace Examples
 
         static int Split(string folder, string out1, string out2)
         {
-            SampleStack(Path.Combine(folder, "stack000"), 6);
+            if (!Directory.Exists(folder))
+            {
+                SampleStack(Path.Combine(folder, "stack000"), 6);
+            }
             StackTools.SplitMontageImages split = new StackTools.SplitMontageImages();
             split.Events.UpdateInvoked += (s, e) => Console.WriteLine(e);
             split.Events.CompleteInvoked += (s, e) => Console.WriteLine(e);

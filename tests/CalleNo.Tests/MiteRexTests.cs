@@ -181,7 +181,7 @@ namespace CalleNo.Tests
             Assert.Equal("Render Complete!", renderer.Status);
             Assert.False(renderer.isBusy);
             Assert.Equal(new[] { 40, 30, 2 }, RenderedDimensions(view));
-            Assert.Equal(new double[] { 20, 7.5, 0 }, renderer.GetVolumeDimensions());
+            Assert.Equal(new double[] { 20, 7.5, 10 }, renderer.GetVolumeDimensions());
 
             info.ImageSkip = 7;
             renderer.UpdateRender(0.5, 0.25, 2);

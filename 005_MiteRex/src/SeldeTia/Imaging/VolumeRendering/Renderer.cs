@@ -455,6 +455,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
             this.Status = "Making Volume";
           
             int FileCount = DirectoryTools.GetImageFiles(this.renderingInformation.FilePath + "\\").Count();
+            this.CurrentImageCount = FileCount;
             // The skip is clamped only when it exceeds the count, and it becomes FileCount - 1.
             // With 10 files and skip 12 it becomes 9, so one slice is read. If the folder is empty
             // it becomes -1.
@@ -649,9 +650,8 @@ namespace SeldeTia.Imaging.VolumeRendering {
             // ScaleFactor * pixel count, so X = 0.5, factor 0.5 and width 400 gives 400.
             this.vtkCubeAxesAct.SetXAxisRange(0, this.renderingInformation.X * (double)(1/this.ScaleFactor) * this.renderingInformation.ImageWidth);
             this.vtkCubeAxesAct.SetYAxisRange(0, this.renderingInformation.Y * (double)(1 / this.ScaleFactor) * this.renderingInformation.ImageHeight);
-            // The Z range uses CurrentImageCount, which is advanced only by the temp-folder path,
-            // so it stays 0 when images are read in place. VolumeDIMENSIONS[2] below leaves out
-            // ImageSkip.
+            // The Z range uses CurrentImageCount, the number of source slices on either path.
+            // VolumeDIMENSIONS[2] below leaves out ImageSkip.
             this.vtkCubeAxesAct.SetZAxisRange(0, this.renderingInformation.Z * this.renderingInformation.ImageSkip * this.CurrentImageCount);
 
             this.VolumeDIMENSIONS[0] = this.renderingInformation.X * (double)(1 / this.ScaleFactor) * this.renderingInformation.ImageWidth;
