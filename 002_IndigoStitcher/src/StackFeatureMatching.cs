@@ -249,8 +249,8 @@ namespace IndigoStitcher
         }
         /// <summary>
         /// Aligns the images of one list in sequence. Each image is matched to the previous aligned
-        /// output, so every image lands in the frame of the first one. There is one saved image per
-        /// pair, so the last image of the list never gets a save of its own.
+        /// output, so every image lands in the frame of the first one. The first image is saved as
+        /// the reference, and every later one once it is aligned.
         /// </summary>
         public bool alignStack(List<string> StackList, Tools.ImageSaveDetails saveDetails, bool JustMerge, BackgroundWorker backgroundWorker = null)
         {
@@ -278,6 +278,8 @@ namespace IndigoStitcher
                     {
                         ImageA = new Image<Gray, byte>(StackList[i]);
                         ImageB = new Image<Gray, byte>(StackList[i + 1]);
+                        // The reference is saved at the scale the aligned images come out in.
+                        ImageA.Resize(MatcherPropeties.Resize, Emgu.CV.CvEnum.Inter.Area).Save(Tools.ImageSavePathCreator(saveDetails.SaveFolder, saveDetails.ImagePrefix, ImgCount++, saveDetails.ImageSaveType, true, false));
                     }
                     else
                     {
@@ -359,7 +361,7 @@ namespace IndigoStitcher
                     if (backgroundWorker != null)
                     {
                         // Progress reaches ImgCount * 100 / TotalCount. For 10 images the last
-                        // report is 8 * 100 / 10 = 80, never 100.
+                        // report is 9 * 100 / 10 = 90, never 100.
                         backgroundWorker.ReportProgress(ImgCount * 100 / TotalCount);
                     }
                     ImgCount++;
@@ -372,9 +374,8 @@ namespace IndigoStitcher
             }
             if (JustMerge)
             {
-                // Each pass overwrites FinalImage, so only the second-to-last image is saved,
-                // under index ImgCount, which is 0 here.
-                for (int i = 0; i < StackList.Count() - 1; i++)
+                // Every image is resized and saved under the next index.
+                for (int i = 0; i < StackList.Count(); i++)
                 {
                     try
                     {
@@ -388,22 +389,22 @@ namespace IndigoStitcher
                     }
 
 
-                }
-                try
-                {
+                    try
+                    {
 
-                    FinalImage.Save(Tools.ImageSavePathCreator(saveDetails.SaveFolder, saveDetails.ImagePrefix, ImgCount, saveDetails.ImageSaveType, true, false));
+                        FinalImage.Save(Tools.ImageSavePathCreator(saveDetails.SaveFolder, saveDetails.ImagePrefix, ImgCount, saveDetails.ImageSaveType, true, false));
+                    }
+                    catch (Exception ex)
+                    {
+                        Tools.LogToFile(logger, Tools.LogLevels.Error, "Stack alignment", "Error saving image [" + saveDetails.ImagePrefix + "] : " + ex.ToString());
+                    }
+                    if (backgroundWorker != null)
+                    {
+                        backgroundWorker.ReportProgress(ImgCount * 100 / TotalCount);
+                    }
+                    ImgCount++;
+                    GC.Collect();
                 }
-                catch (Exception ex)
-                {
-                    Tools.LogToFile(logger, Tools.LogLevels.Error, "Stack alignment", "Error saving image [" + saveDetails.ImagePrefix + "] : " + ex.ToString());
-                }
-                if (backgroundWorker != null)
-                {
-                    backgroundWorker.ReportProgress(ImgCount * 100 / TotalCount);
-                }
-                ImgCount++;
-                GC.Collect();
             }
 
             FinalImage.Dispose();
@@ -462,15 +463,16 @@ namespace IndigoStitcher
                         ImageA = FeatureMatchedImage;
                         FindOut.ComputedDuoImages = new string[] { FeatureMatchImages[i][0], FeatureMatchImages[i][1] };
                         CurrentMatchArray.Add(FindOut);
-                        // success is overwritten on each pair, so after the loop it reflects only
-                        // the last pair.
                         success = true;
 
                     }
                     else
                     {
+                        // A failed pair stops the matching, so success stays false and no stack
+                        // is warped with another stack's transform.
                         success = false;
                         Tools.LogToFile(logger, Tools.LogLevels.Error, "Stack alignment", "Error Feature matching ");
+                        break;
                     }
                 }
                 ImageA.Dispose();

@@ -289,16 +289,16 @@ namespace IndigoStitcher
                             }
                             else
                             {
-                                // With no match, the previous pair's transform and destination
-                                // points are reused. The first pair has nothing to fall back on,
+                                // With no match, the last transform and destination points are
+                                // reused. A pair with none before it has nothing to fall back on,
                                 // so it is skipped and no entry is added for it.
-                                if (RowCount != 0)
+                                if (InputTrans.Count() != 0)
                                 {
                                     Console.WriteLine("Avoiding due to lack of key points.");
                                     UpdateNotification("Avoiding due to lack of key points.");
-                                    Translation = InputTrans[RowCount - 1];
-                                    RowDestPoints.Add(RowDestPoints[RowCount - 1]);
-                                    InputTrans.Add(InputTrans[RowCount - 1]);
+                                    Translation = InputTrans[InputTrans.Count() - 1];
+                                    RowDestPoints.Add(RowDestPoints[RowDestPoints.Count() - 1]);
+                                    InputTrans.Add(InputTrans[InputTrans.Count() - 1]);
                                     firstrowimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
                                             firstrowimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
@@ -376,16 +376,17 @@ namespace IndigoStitcher
                             else
                             {
                                 // AutoAvoid is set true at the start of this method, so the
-                                // fallback branch is the one taken.
+                                // fallback branch is the one taken. It reuses the last transform,
+                                // and a pair with none before it is skipped.
                                 if (AutoAvoid)
                                 {
-                                    if (currentcol != 0)
+                                    if (InputTrans.Count() != 0)
                                     {
                                         Console.WriteLine("Avoiding due to lack of key points.");
                                         UpdateNotification("Avoiding due to lack of key points.");
-                                        Translation = InputTrans[currentcol - 1];
-                                        rowDestPoints.Add(rowDestPoints[currentcol - 1]);
-                                        InputTrans.Add(InputTrans[currentcol - 1]);
+                                        Translation = InputTrans[InputTrans.Count() - 1];
+                                        rowDestPoints.Add(rowDestPoints[rowDestPoints.Count() - 1]);
+                                        InputTrans.Add(InputTrans[InputTrans.Count() - 1]);
                                         firstimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
                                             firstimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
@@ -1367,10 +1368,10 @@ namespace IndigoStitcher
                 VecRowDest.Add(FltTrans);
                 VecRow.Add(new VectorOfPoint(rowClassic));
                 Console.WriteLine("Row point " + i + " added X =" + rowValues[i].X + " Y=" + rowValues[i].Y);
-                // A row closes after ImagesPerRow-1 points, which is the pair count of one row.
-                // For example, 5 images per row gives rows of 4 transforms. The comparison uses
-                // the field, so the field must already equal the parameter.
-                if(check == ImagesPerRow - 1)
+                // A row closes after ImagesPerRows points, one per image, so Cols rows are built
+                // and entry x of a row joins image x to image x + 1; the last entry is not read,
+                // as in the other overloads.
+                if(check == ImagesPerRows)
                 {
                     MacroRow.Add(VecRow);
                     MacroRowDest.Add(VecRowDest);

@@ -77,12 +77,12 @@ namespace IndigoStitcher
             TransformationMatrix[0, 0] = 1;
             TransformationMatrix[0, 1] = 0;
             // Only two corners drive the pure shift. X comes from corner 0 (bottom-left) and Y
-            // from corner 3 (top-left), and both are negated, so the warp moves the image back by
-            // the matched offset.
-            TransformationMatrix[0, 2] = (float)-Transform[0].X;
+            // from corner 3 (top-left). Image0 is the base of the match, so the warp moves it by
+            // the matched offset into Image1's frame, as the perspective warp below does.
+            TransformationMatrix[0, 2] = (float)Transform[0].X;
             TransformationMatrix[1, 0] = 0;
             TransformationMatrix[1, 1] = 1;
-            TransformationMatrix[1, 2] = (float)-Transform[3].Y;
+            TransformationMatrix[1, 2] = (float)Transform[3].Y;
             TransformationMatrix[2, 0] = 0;
             TransformationMatrix[2, 1] = 0;
             TransformationMatrix[2, 2] = 1;
@@ -279,9 +279,9 @@ namespace IndigoStitcher
                 GetContours(contoursAB, ChainApproxMethod.ChainApproxNone, ref rect);
                 Image<Gray, byte> temp2 = image.Copy();
                 Image<Gray, byte> Empty = MergeGradientVertical(tempA, tempB);
-                contoursAB.Copy(Empty, contoursAB);
-                // image is restored from its own copy, so the caller's image keeps its content.
-                // The blend result only reaches contoursAB.
+                // The blend is written into the copy of image where both outlines overlap, and
+                // image takes that copy.
+                Empty.Copy(temp2, contoursAB);
                 image = temp2.Copy();
                 image.ROI = Rectangle.Empty;
             }

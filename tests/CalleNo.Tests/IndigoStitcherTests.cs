@@ -194,6 +194,38 @@ namespace CalleNo.Tests
         }
 
         [Fact]
+        public void ApplyZTransformMovesTheMatchedImageIntoTheFirstImagesFrame()
+        {
+            Image<Gray, byte> texture = Texture(6, 400, 300);
+            Image<Gray, byte> first = Cut(texture, new Rectangle(100, 60, 240, 180));
+            Image<Gray, byte> second = Cut(texture, new Rectangle(130, 70, 240, 180));
+            // The corners FeatureMatch(second, first) reports, as the Z alignment calls it.
+            Point[] transform = Corners(new Point(30, 10), first.Size);
+            foreach (bool perspective in new[] { false, true })
+            {
+                Image<Gray, byte> aligned = ToolsOpenCV.ApplyZTransform(first.Size, second.Size, second, new VectorOfPoint(transform),
+                    Array.ConvertAll(transform, p => (PointF)p), perspective, Enums.GrayColours.White);
+
+                Assert.Equal(first.Size, aligned.Size);
+                Assert.True(Difference(Cut(aligned, new Rectangle(30, 10, 210, 170)), Cut(first, new Rectangle(30, 10, 210, 170))) < 1, "perspective " + perspective);
+            }
+        }
+
+        [Fact]
+        public void MaskHorizontalBlendWritesTheBlendWhereBothImagesOverlap()
+        {
+            Image<Gray, byte> a = new Image<Gray, byte>(100, 60), b = new Image<Gray, byte>(100, 60);
+            a.FillConvexPoly(new[] { new Point(0, 0), new Point(69, 0), new Point(69, 59), new Point(0, 59) }, new Gray(100));
+            b.FillConvexPoly(new[] { new Point(30, 0), new Point(99, 0), new Point(99, 59), new Point(30, 59) }, new Gray(200));
+            Image<Gray, byte> image = new Image<Gray, byte>(100, 60, new Gray(50));
+
+            ToolsOpenCV.MaskHorizontalBlend(a, b, ref image);
+
+            Assert.InRange(image[30, 50].MCvScalar.V0, 140, 160);
+            Assert.Equal(50, image[30, 10].MCvScalar.V0);
+        }
+
+        [Fact]
         public void Crop2MinTrimsTwiceMinYOnlyForCropRows()
         {
             Image<Gray, byte> image = Texture(4, 40, 30);
