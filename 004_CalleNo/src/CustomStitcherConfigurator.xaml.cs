@@ -227,6 +227,12 @@ namespace CalleNo
 
         public void CreateWholeStitch()
         {
+            // As in CreateRow, nothing is stitched before tiles are loaded, since Path is still
+            // empty and reading it would throw.
+            if (ImageHeight == 0)
+            {
+                return;
+            }
             // The current alignment is now between the two rows, so it becomes the column offset.
             // The row offset comes from XRow and YRow, which SetupCols stored earlier.
             MainViewModel.XCol = MainViewModel.X;
@@ -359,10 +365,11 @@ namespace CalleNo
                 bzIndicator.LoadingDescription = "Calculating rows...";
 
                 BackgroundWorker bw = new BackgroundWorker();
-                // The window is disabled while the worker runs and only re-enabled when both rows
-                // succeed.
+                // The window is disabled while the worker runs and re-enabled when it ends, whether
+                // the rows succeed, are invalid or throw.
                 this.IsEnabled = false;
                 bw.DoWork += Bw_DoWork;
+                bw.RunWorkerCompleted += Bw_RunWorkerCompleted;
 
                 bw.RunWorkerAsync(indigoStitcher);
             }
@@ -370,6 +377,21 @@ namespace CalleNo
 
         private void IndigoStitcher_MethodComplete1(object sender, string e)
         {
+        }
+
+        /// <summary>
+        /// Runs on the UI thread once Bw_DoWork has ended, however it ended, so an invalid or
+        /// thrown row stitch also hides the busy indicator and enables the window; an exception is
+        /// shown.
+        /// </summary>
+        private void Bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        {
+            if (e.Error != null)
+            {
+                MessageBox.Show("Error creating rows:\r\n " + e.Error.ToString());
+            }
+            bzIndicator.IsBusy = false;
+            this.IsEnabled = true;
         }
 
         /// <summary>
@@ -468,6 +490,14 @@ namespace CalleNo
             }
 
 
+
+            // A cancelled dialog leaves fewer than the two tiles that every offset calculation
+            // reads by index, so the canvas is left empty until both are chosen.
+            if (canvas.Children.Count < 2)
+            {
+                canvas.Children.Clear();
+                return;
+            }
 
             // Opacity settings are divided by 100 before use as WPF opacity.
             canvas.Children[0].Opacity = MainViewModel.SETTING_OpacityImg1 / 100;
@@ -655,9 +685,9 @@ namespace CalleNo
             {
                indigoStitcher.SaveAqStitch();          
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("Error saving stitch settings:\r\n " + ex.ToString());
             }
         
         }
@@ -680,9 +710,9 @@ namespace CalleNo
             {
                 indigoStitcher.SaveAqStitch();
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("Error saving stitch settings:\r\n " + ex.ToString());
             }
         }
 
@@ -704,9 +734,9 @@ namespace CalleNo
 
                 
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("Error saving stitch settings:\r\n " + ex.ToString());
             }
         }
 
@@ -972,8 +1002,13 @@ namespace CalleNo
 
                         indigoStitcher.ApplyStichAsIs(folderBrowser.SelectedPath);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        // MethodComplete is not raised when the folder cannot be read, so the
+                        // window is given back here.
+                        bzIndicator.IsBusy = false;
+                        this.IsEnabled = true;
+                        MessageBox.Show("Error stitching folder:\r\n " + ex.ToString());
                     }
 
 

@@ -49,18 +49,18 @@ namespace CalleNo
 
         private void ChromelessWindow_LostFocus(object sender, RoutedEventArgs e)
         {
-            // Opacity runs from 0 to 1, so 40 and 100 both leave the window fully opaque.
-            this.Opacity = 40;
+            // Opacity runs from 0 to 1, so 0.4 dims the window and 1 makes it fully opaque.
+            this.Opacity = 0.4;
         }
 
         private void ChromelessWindow_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            this.Opacity = 100;
+            this.Opacity = 1;
         }
 
         private void ChromelessWindow_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            this.Opacity = 40;
+            this.Opacity = 0.4;
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)

@@ -38,8 +38,8 @@ namespace CalleNo
             // XNudge
             private int _XNudge = 0;
             /// <summary>
-            /// The change notification names "XNUDGE", not "XNudge"; WPF bindings match property
-            /// names case-sensitively, so a binding on XNudge would not refresh from this setter.
+            /// The change notification names the property exactly, as WPF bindings match property
+            /// names case-sensitively.
             /// </summary>
             public int XNudge
             {
@@ -47,14 +47,14 @@ namespace CalleNo
                 set 
                 { 
                     _XNudge = value;
-                    RaisedOnPropertyChanged("XNUDGE");
+                    RaisedOnPropertyChanged("XNudge");
                 }
             }
 
             // YNudge
             private int _YNudge = 0;
             /// <summary>
-            /// Raises "YNUDGE", so as with XNudge a binding on YNudge would not see the change.
+            /// Raises "YNudge", so as with XNudge a binding on YNudge sees the change.
             /// </summary>
             public int YNudge
             {
@@ -62,7 +62,7 @@ namespace CalleNo
                 set 
                 { 
                     _YNudge = value; 
-                    RaisedOnPropertyChanged("YNUDGE");
+                    RaisedOnPropertyChanged("YNudge");
                 }
             }
 

@@ -35,7 +35,7 @@ namespace CalleNo
             // BaseDirectory already ends with a separator, so this path holds a doubled backslash.
             // Assigning a new Source raises MediaOpened, which starts playback, so Pause is
             // enabled and Play disabled to match.
-            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\V1.mp4", UriKind.Relative);
+            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\V1.mp4", UriKind.Absolute);
             // BUTTON LOGIC
             btnPlay.IsEnabled = false;
             btnPause.IsEnabled = true;
@@ -46,7 +46,7 @@ namespace CalleNo
 
         private void btnApplyStitchFromFile_Click(object sender, RoutedEventArgs e)
         {
-            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\V2.mp4", UriKind.Relative);
+            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\V2.mp4", UriKind.Absolute);
             // BUTTON LOGIC
             btnPlay.IsEnabled = false;
             btnPause.IsEnabled = true;
@@ -160,7 +160,7 @@ namespace CalleNo
 
         private void btnSampleHolder_Click(object sender, RoutedEventArgs e)
         {
-            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\01-Sample Holder Demo.mp4", UriKind.Relative);
+            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\01-Sample Holder Demo.mp4", UriKind.Absolute);
             // BUTTON LOGIC
             btnPlay.IsEnabled = false;
             btnPause.IsEnabled = true;
@@ -169,7 +169,7 @@ namespace CalleNo
 
         private void btnChangeBlade_Click(object sender, RoutedEventArgs e)
         {
-            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\02-Changing the Blade.mp4", UriKind.Relative);
+            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\02-Changing the Blade.mp4", UriKind.Absolute);
             // BUTTON LOGIC
             btnPlay.IsEnabled = false;
             btnPause.IsEnabled = true;
@@ -178,7 +178,7 @@ namespace CalleNo
 
         private void btnOpenAcquire_Click(object sender, RoutedEventArgs e)
         {
-            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\Opening Acquire.mp4", UriKind.Relative);
+            meVideoPlayer.Source = new Uri(AppContext.BaseDirectory + "\\Videos\\Opening Acquire.mp4", UriKind.Absolute);
             // BUTTON LOGIC
             btnPlay.IsEnabled = false;
             btnPause.IsEnabled = true;
@@ -188,8 +188,8 @@ namespace CalleNo
         // Open the manual tab
         private void MenuItemAdv_Click(object sender, RoutedEventArgs e)
         {
-            // If the manual is missing or fails to load, the empty catch swallows the error and
-            // leaves the viewer hidden and the video untouched.
+            // If the manual is missing or fails to load, the error is shown and the viewer stays
+            // hidden with the video untouched.
             try
             {
                 // try to load up the manual
@@ -201,9 +201,9 @@ namespace CalleNo
                 // video.
                 meVideoPlayer.Pause();
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show("Error opening the manual:\r\n " + ex.Message, "Error");
             }
         }
     }

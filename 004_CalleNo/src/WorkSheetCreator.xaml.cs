@@ -209,10 +209,20 @@ namespace CalleNo
 
         private void btnRemoveRow_Click(object sender, RoutedEventArgs e)
         {
-            // The index comes from the selector. After removal, the maximum shrinks, but the
-            // selected value is not reset here.
+            // The index comes from the selector. After removal, the maximum shrinks, which keeps
+            // the selected value in range, but an unchanged value raises no ValueChanged, so the
+            // editors are reloaded from the row now selected, or cleared when none is left.
             ServiceNotePDFMaker.RemoveServiceItem((int)updnCurrentRow.Value);
             EditWorkUndertakenControls();
+            if (ServiceNotePDFMaker.WorkUnderTakens.Count() == 0)
+            {
+                tbWorkTask.Text = "";
+                updnHours.Value = 0;
+            }
+            else
+            {
+                updnCurrentRow_ValueChanged(updnCurrentRow, new DependencyPropertyChangedEventArgs());
+            }
             UpdatePDF();
         }
 
@@ -302,11 +312,12 @@ namespace CalleNo
 
         /// <summary>
         /// Copies the selected expense into the cost and description editors. The index is read
-        /// from the expense row selector, so it must be in range before this is called.
+        /// from the expense row selector; with no expense at it (none added yet, or all
+        /// removed), nothing is copied.
         /// </summary>
         public void  UpdateExpenseControls()
         {
-            if (ServiceNotePDFMaker != null)
+            if (ServiceNotePDFMaker != null && (int)updnCurrentExpensesRow.Value < ServiceNotePDFMaker.Expenses.Count())
             {
                 tbExpensesTask.Text = ServiceNotePDFMaker.Expenses[(int)updnCurrentExpensesRow.Value].Description;
                 updnExpensesHours.Text = ServiceNotePDFMaker.Expenses[(int)updnCurrentExpensesRow.Value].Cost;
@@ -335,8 +346,16 @@ namespace CalleNo
 
         private void btnRemoveRowExpenses_Click(object sender, RoutedEventArgs e)
         {
+            // As with work rows, the editors are reloaded from the expense now selected, or
+            // cleared when none is left.
             ServiceNotePDFMaker.RemoveExpenseItem((int)updnCurrentExpensesRow.Value);
             EditExpensesControls();
+            if (ServiceNotePDFMaker.Expenses.Count() == 0)
+            {
+                tbExpensesTask.Text = "";
+                updnExpensesHours.Text = "0";
+            }
+            UpdateExpenseControls();
 
             UpdatePDF();
         }
