@@ -72,7 +72,7 @@ namespace MiteRex
             }
             /// <summary>
             /// Always returns null; results are reported only through Events. Any exception ends
-            /// the whole run silently, with no Complete or Error event.
+            /// the whole run with an Error event carrying its message instead of Complete.
             /// </summary>
             public List<List<string>> SplitFolders(string Path, int ImageNumber, int ImageNumber2, string SavePath1, string SavePath2, string Prefix1, string Prefix2, SplitMode SplitMode)
             {
@@ -180,7 +180,10 @@ namespace MiteRex
 
 
                 }
-                catch { }
+                catch (Exception E)
+                {
+                    Events.ErrorInvoke(E.Message);
+                }
                 return ReturnList;
             }
             #endregion

@@ -169,6 +169,8 @@ namespace CalleNo.DeviceTests
                 Assert.Throws<Exception>(() => x.Move(new decimal[] { 5000 }, 50, 30, 20)).Message);
             Assert.Equal(0, x.OriginSearch());
             Assert.Throws<Exception>(() => x.SetupSequence(new decimal[] { 20000 }, new decimal[] { 50 }, 30));
+            // 5000 steps of 2 reach the limit of 10000 that Move refuses.
+            Assert.Throws<Exception>(() => x.SetupSequence(new decimal[] { 5000 }, new decimal[] { 50 }, 30));
 
             // Every position in turn, then back to the first once the last is reached.
             x.SetupSequence(new decimal[] { 10, 20, 30 }, new decimal[] { 40, 50, 60 }, 25);
@@ -245,6 +247,12 @@ namespace CalleNo.DeviceTests
             Assert.Equal(expected.Select(p => "P0.1=" + p.Replace(",", ",P0.2=") + ",S0.1=50,S0.2=50,A0.1=30,A0.2=30,M0.1=30,M0.2=30"),
                 motors.Moves);
 
+            // An error status of axis 1 is reported like one of axis 2.
+            int errors = 0;
+            xy.MotorError += (s, e) => errors++;
+            motors.Send("Ux.1=5\n");
+            Assert.True(WaitFor(() => errors == 1 && xy.Properties.MotorStatus == 5));
+
             string error = "";
             Assert.Equal(0, xy.Disconnect(ref error));
             Assert.False(xy.Properties.isConnected);
@@ -257,6 +265,12 @@ namespace CalleNo.DeviceTests
         {
             LightControl lights = new LightControl();
             Assert.Equal(1, lights.TooglePorts(true, false, false));
+            // A port where no light box answers is refused.
+            string none = "";
+            using (FocusLens lens = new FocusLens())
+            {
+                Assert.Equal(1, lights.Init(ref none, lens.PortName));
+            }
 
             using LightBox box = new LightBox();
             string id = "";
@@ -295,6 +309,11 @@ namespace CalleNo.DeviceTests
             Assert.True(WaitFor(() => xMotors.Moves.Length == 3, 10000));
             Assert.Equal(new[] { "P0.1=10", "P0.1=20", "P0.1=10" }, xMotors.Moves.Select(m => m.Split(',')[0]));
             Assert.True(WaitFor(() => !x.Properties.SequenceRunning));
+
+            // A second run starts again with the Z move and the X sequence.
+            experiment.RunExperiment(new ExperimentDeviceProperties { ZStage = z, XStage = x });
+            Assert.True(WaitFor(() => zMotor.Commands.Count(c => c == "/1P100R") == 2));
+            Assert.True(WaitFor(() => xMotors.Moves.Length == 6, 10000));
 
             string error = "";
             Assert.Equal(0, x.Disconnect(ref error));

@@ -65,6 +65,7 @@ namespace CalleNo.Tests
             List<string> events = new List<string>();
             split.Events.UpdateInvoked += (s, e) => events.Add(e);
             split.Events.CompleteInvoked += (s, e) => events.Add(e);
+            split.Events.ErrorInvoked += (s, e) => events.Add("Error");
 
             Assert.Null(split.SplitFolders(Path.Combine(Root, "in"), 4, 0, out1, out2, "T", "B", SplitMode.TOP_BOTTOM));
 
@@ -76,6 +77,10 @@ namespace CalleNo.Tests
             Assert.Equal(new[] { 4, 4 }, new[] { 0, 1 }.Select(i => Directory.GetFiles(Path.GetDirectoryName(Copy(out1, "T", i, 0))).Length));
             Assert.Equal(new[] { 6, 2 }, new[] { 0, 1 }.Select(i => Directory.GetFiles(Path.GetDirectoryName(Copy(out2, "B", i, 0))).Length));
             Assert.False(Directory.Exists(Path.GetDirectoryName(Copy(out1, "T", 2, 0))));
+
+            // A second run into the same folders stops at the first copy that already exists.
+            split.SplitFolders(Path.Combine(Root, "in"), 4, 0, out1, out2, "T", "B", SplitMode.TOP_BOTTOM);
+            Assert.Equal(new[] { "Error" }, events.Skip(3));
         }
 
         [Fact]
@@ -103,6 +108,7 @@ namespace CalleNo.Tests
         {
             Montager montager = new Montager();
             montager.CalculatePositions(2, 3, 5, new decimal[] { 1, 2 });
+            Assert.Equal(new decimal[] { 1, 2 }, montager.PositionPrevious());
 
             Assert.Equal(new decimal[] { 6, 12 }, montager.GetPositionPoints(6));
             Assert.Equal(new decimal[] { 1, 2 }, montager.GetPositionPoints(7));
@@ -182,12 +188,28 @@ namespace CalleNo.Tests
             Assert.False(renderer.isBusy);
             Assert.Equal(new[] { 40, 30, 2 }, RenderedDimensions(view));
             Assert.Equal(new double[] { 20, 7.5, 10 }, renderer.GetVolumeDimensions());
+            Assert.Equal(new double[] { 0, 10 }, ((vtkCubeAxesActor)view.GetViewProps().GetItemAsObject(1)).GetZAxisRange());
 
             info.ImageSkip = 7;
             renderer.UpdateRender(0.5, 0.25, 2);
 
             Assert.Equal(4, info.ImageSkip);
             Assert.Equal(new[] { 40, 30, 1 }, RenderedDimensions(view));
+        }
+
+        [Fact]
+        public void RenderInPlaceReadsUpperCaseExtensions()
+        {
+            vtkRenderer view = NewWindow(out Renderer renderer);
+            string source = MakeStack(Path.Combine(Root, "in"), 3);
+            foreach (string file in Directory.GetFiles(source))
+            {
+                File.Move(file, Path.ChangeExtension(file, ".JPG"));
+            }
+
+            renderer.NewRender(new VolumeRendering.RenderingInformation { FilePath = source, X = 1, Y = 1, Z = 1, ImageSkip = 1 }, 1);
+
+            Assert.Equal(new[] { 40, 30, 3 }, RenderedDimensions(view));
         }
 
         [Fact]
@@ -224,6 +246,16 @@ namespace CalleNo.Tests
                 renderer.UpdateRender(0.5, 0.5, 2);
                 Assert.Equal("Waiting for more images", renderer.Status);
                 Assert.False(renderer.isBusy);
+
+                // An unreadable image is reported, and once it is whole the next update takes it.
+                File.WriteAllText(Source(info.FilePath, 3), "not an image");
+                renderer.UpdateRender(0.5, 0.5, 2);
+                Assert.True(SpinWait.SpinUntil(() => !renderer.isBusy, 20000), renderer.Status);
+                Assert.StartsWith("Error processing images", renderer.Status);
+                MakeStack(info.FilePath, 4, 40, 30, true);
+                renderer.UpdateRender(0.5, 0.5, 2);
+                Assert.True(SpinWait.SpinUntil(() => renderer.Status == "Images processed", 20000), renderer.Status);
+                Assert.Equal(new[] { 20, 15, 4 }, RenderedDimensions(view));
             }
             finally
             {

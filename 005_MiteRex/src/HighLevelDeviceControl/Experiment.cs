@@ -11,12 +11,14 @@ namespace MiteRex.HighLevelDeviceControl
         private ExperimentDeviceProperties experimentProperties;
         public void RunExperiment(ExperimentDeviceProperties ExperimentProperties)
         {
-            // The interval is set and the handler attached after Start. Calling this again
-            // attaches the handler a second time, so each tick then runs the sequence twice.
+            // The interval is set and the handler attached after Start. A second call starts
+            // the sequence again from its first state, with the handler attached once.
             ExperimentTimer.Start();
             ExperimentTimer.Interval = 1000;
+            ExperimentTimer.Elapsed -= ExperimentTimer_Elapsed;
             ExperimentTimer.Elapsed += ExperimentTimer_Elapsed;
             experimentProperties = ExperimentProperties;
+            CurrentExperimentPoint = 0;
         }
 
         private void ExperimentTimer_Elapsed(object sender, ElapsedEventArgs e)

@@ -254,7 +254,7 @@ namespace MiteRex.HighLevelDeviceControl
             {
                 foreach (decimal i in Positions)
                 {
-                    if (i > Properties.MaxPositions[0])
+                    if (i * Properties.StepSize >= Properties.MaxPositions[0])
                     {
                         throw new Exception("Position out of max range " + i.ToString());
 

@@ -146,8 +146,8 @@ namespace MiteRex.HighLevelDeviceControl
             try
             {
                 string[] sep = line.Split('=');
-                // Ux.n=8 means moving and 0 means idle; any other value is stored as MotorStatus.
-                // Only axis 2 raises MotorError, and a missing handler there is caught silently.
+                // Ux.n=8 means moving and 0 means idle; any other value is stored as MotorStatus
+                // and raises MotorError. A missing handler for axis 2 is caught silently.
                 if (sep[0] == "Ux.1")
                 {
                     if (sep[1] == "8")
@@ -162,6 +162,7 @@ namespace MiteRex.HighLevelDeviceControl
                     {
                         Properties.Moving = false;
                         Properties.MotorStatus = int.Parse(sep[1]);
+                        MotorError?.Invoke(null, EventArgs.Empty);
                     }
                 }
                 else if (sep[0] == "Ux.2")

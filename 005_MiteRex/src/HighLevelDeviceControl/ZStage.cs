@@ -44,6 +44,7 @@ namespace MiteRex.HighLevelDeviceControl
                 if (Result == 0)
                 {
                     Properties.isConnected = true;
+                    timerPosition.Elapsed -= TimerPosition_Tick;
                     timerPosition.Elapsed += TimerPosition_Tick;
                     timerPosition.Enabled = true;
                     timerPosition.Start();
@@ -58,6 +59,10 @@ namespace MiteRex.HighLevelDeviceControl
         {
             if (Properties.isConnected)
             {
+                // The port is held for the whole query, so a tick that finds it in use is skipped
+                // and no tick or move comes between a query and its answer.
+                if (!System.Threading.Monitor.TryEnter(zStagePort))
+                    return;
                 try
                 {
                     // Unread bytes are discarded first so that ReadLine returns the answer to this
@@ -94,6 +99,10 @@ namespace MiteRex.HighLevelDeviceControl
 
                 }
                 catch { }
+                finally
+                {
+                    System.Threading.Monitor.Exit(zStagePort);
+                }
             }
             else
             {
@@ -116,7 +125,12 @@ namespace MiteRex.HighLevelDeviceControl
         {
             int Result = 0;
             if (Properties.isConnected)
-                R256.Home(steps, zStagePort);
+            {
+                lock (zStagePort)
+                {
+                    R256.Home(steps, zStagePort);
+                }
+            }
             else
                 Result = 1;
             return Result;
@@ -138,10 +152,13 @@ namespace MiteRex.HighLevelDeviceControl
             int Result = 0;
             if (Properties.isConnected)
             {
-                if (isAbsolute)
-                    R256.MoveAbsolute(steps, zStagePort);
-                else
-                    R256.MoveRelative(steps, zStagePort);
+                lock (zStagePort)
+                {
+                    if (isAbsolute)
+                        R256.MoveAbsolute(steps, zStagePort);
+                    else
+                        R256.MoveRelative(steps, zStagePort);
+                }
             }
             else
                 Result = 1;
@@ -152,10 +169,13 @@ namespace MiteRex.HighLevelDeviceControl
             int Result = 0;
             if (Properties.isConnected)
             {
-                if (isAbsolute)
-                    R256.MoveAbsolute(GetSteps(Height), zStagePort);
-                else
-                    R256.MoveRelative(GetSteps(Height), zStagePort);
+                lock (zStagePort)
+                {
+                    if (isAbsolute)
+                        R256.MoveAbsolute(GetSteps(Height), zStagePort);
+                    else
+                        R256.MoveRelative(GetSteps(Height), zStagePort);
+                }
             }
             else
                 Result = 1;

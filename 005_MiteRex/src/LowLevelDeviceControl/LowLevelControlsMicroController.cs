@@ -515,6 +515,8 @@ namespace MiteRex.LowLevelDeviceControl
                 }
                 catch (Exception E)
                 {
+                    // A byte that does not come in time fails the device check.
+                    throw;
                 }
             }
 

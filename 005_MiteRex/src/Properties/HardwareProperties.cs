@@ -108,11 +108,13 @@ namespace MiteRex.Properties{
             return xy;
         }
         /// <summary>
-        /// Stays on tile 1 instead of wrapping, unlike PositionNext.
+        /// Stays on tile 1 instead of wrapping, unlike PositionNext; before any tile is chosen
+        /// (position 0) it goes to tile 1.
         /// </summary>
         public decimal[] PositionPrevious(){
             decimal[] xy = new decimal[]{0,0};
-            if(position == 1){
+            if(position <= 1){
+                position = 1;
             }else{
                 position = position-1;
             }

@@ -68,9 +68,9 @@ namespace SeldeTia.Util
 
         #region Files
         /// <summary>
-        /// Images in the top folder only, sorted by name. Matching is case-sensitive and takes the
-        /// same extensions as IndigoStitcher.Tools.GetImageFiles, so counts from the two agree. A
-        /// missing folder gives an empty list.
+        /// Images in the top folder only, sorted by name. Matching ignores case and takes the
+        /// same extensions as IndigoStitcher.Tools.GetImageFiles, so ".JPG" files are listed too.
+        /// A missing folder gives an empty list.
         /// </summary>
         public static List<string> GetImageFiles(string Folder)
         {
@@ -78,11 +78,11 @@ namespace SeldeTia.Util
             try
             {
                 _Images = Directory.EnumerateFiles(Folder, "*.*", SearchOption.TopDirectoryOnly)
-                    .Where(s => s.EndsWith(".jpg")
-                        || s.EndsWith(".bmp")
-                        || s.EndsWith(".tif")
-                        || s.EndsWith(".tiff")
-                        || s.EndsWith(".jpeg")).ToList();
+                    .Where(s => s.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase)
+                        || s.EndsWith(".bmp", StringComparison.OrdinalIgnoreCase)
+                        || s.EndsWith(".tif", StringComparison.OrdinalIgnoreCase)
+                        || s.EndsWith(".tiff", StringComparison.OrdinalIgnoreCase)
+                        || s.EndsWith(".jpeg", StringComparison.OrdinalIgnoreCase)).ToList();
                 _Images.Sort();
             }
             catch

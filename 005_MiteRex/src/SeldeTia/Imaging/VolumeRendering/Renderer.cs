@@ -39,6 +39,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
         private RenderingInformation renderingInformation = new RenderingInformation();
 
         private List<String> FileList = new List<string>();
+        private List<String> ImgBatch = new List<string>();
 
         private BackgroundWorker imgprocessorWorker = new BackgroundWorker();
 
@@ -99,8 +100,17 @@ namespace SeldeTia.Imaging.VolumeRendering {
         {
             // ContinueProcess is set before RunWorkerAsync, so this still reflects the batch that
             // just finished. The stack is rebuilt from the temp folder only when that batch had
-            // files.
-            if (ContinueProcess)
+            // files and was processed without error.
+            if (e.Error != null)
+            {
+                // The failed batch is no longer counted as handled, so the next update processes
+                // its files again under the same numbers.
+                this.CurrentImageCount -= this.ImgBatch.Count();
+                this.FileList.RemoveAll(s => this.ImgBatch.Contains(s));
+                Status = "Error processing images: " + e.Error.Message;
+                this.isBusy = false;
+            }
+            else if (ContinueProcess)
             {
                 ProcessImagestoStack(resetCam, clearScene);
                 Status = "Images processed";
@@ -168,8 +178,8 @@ namespace SeldeTia.Imaging.VolumeRendering {
 
         /// <summary>
         /// The default gradient, colour and opacity functions are rebuilt first, so the stack built
-        /// by UpdateRender uses them. The temp folder is cleared only afterwards, while the worker
-        /// may already be writing into it.
+        /// by UpdateRender uses them. The temp folder is cleared before UpdateRender starts the
+        /// worker writing into it.
         /// </summary>
         public void NewRender(RenderingInformation RenderingInformation , decimal scaleFactor)
 
@@ -183,12 +193,6 @@ namespace SeldeTia.Imaging.VolumeRendering {
             this.CurrentImageCount = 0;
             this.ScaleFactor = scaleFactor;
             
-            // Both resetCam and clearScene are set to true, so the first stack resets the camera
-            // and removes all props, including the axes actor.
-            this.UpdateRender(this.renderingInformation.X, this.renderingInformation.Y, this.renderingInformation.Z , true , true);
-            vtkObject.GlobalWarningDisplayOff();
-           
-
             if (Directory.Exists(this.renderingInformation.TempSaveFolder))
             {
                 try
@@ -201,6 +205,11 @@ namespace SeldeTia.Imaging.VolumeRendering {
                 }
       
             }
+
+            // Both resetCam and clearScene are set to true, so the first stack resets the camera
+            // and removes all props, including the axes actor.
+            this.UpdateRender(this.renderingInformation.X, this.renderingInformation.Y, this.renderingInformation.Z , true , true);
+            vtkObject.GlobalWarningDisplayOff();
 
           
         }
@@ -413,13 +422,13 @@ namespace SeldeTia.Imaging.VolumeRendering {
         {
             vtkImageReader2 reader = null;
 
-            // Only the first file's extension chooses the reader type, and the comparison is
-            // case-sensitive. If it is not matched or the folder is empty, this returns null, and
-            // the caller shows an error without clearing isBusy.
-            if (Directory.GetFiles(Path).Count() > 0)
+            // Only the first image file's extension chooses the reader type, in any case. If the
+            // folder holds no image, this returns null, and the caller shows an error without
+            // clearing isBusy.
+            if (DirectoryTools.GetImageFiles(Path).Count() > 0)
             {
-                FileInfo file = new FileInfo(Directory.GetFiles(Path)[0]);
-                String ext = file.Extension;
+                FileInfo file = new FileInfo(DirectoryTools.GetImageFiles(Path)[0]);
+                String ext = file.Extension.ToLower();
                 if (ext == ".jpg" || ext == ".jpeg")
                 {
                     reader = vtkJPEGReader.New();
@@ -650,9 +659,9 @@ namespace SeldeTia.Imaging.VolumeRendering {
             // ScaleFactor * pixel count, so X = 0.5, factor 0.5 and width 400 gives 400.
             this.vtkCubeAxesAct.SetXAxisRange(0, this.renderingInformation.X * (double)(1/this.ScaleFactor) * this.renderingInformation.ImageWidth);
             this.vtkCubeAxesAct.SetYAxisRange(0, this.renderingInformation.Y * (double)(1 / this.ScaleFactor) * this.renderingInformation.ImageHeight);
-            // The Z range uses CurrentImageCount, the number of source slices on either path.
-            // VolumeDIMENSIONS[2] below leaves out ImageSkip.
-            this.vtkCubeAxesAct.SetZAxisRange(0, this.renderingInformation.Z * this.renderingInformation.ImageSkip * this.CurrentImageCount);
+            // The Z range uses CurrentImageCount, the number of source slices on either path, so
+            // it leaves out ImageSkip, as VolumeDIMENSIONS[2] below does.
+            this.vtkCubeAxesAct.SetZAxisRange(0, this.renderingInformation.Z * this.CurrentImageCount);
 
             this.VolumeDIMENSIONS[0] = this.renderingInformation.X * (double)(1 / this.ScaleFactor) * this.renderingInformation.ImageWidth;
             this.VolumeDIMENSIONS[1] = this.renderingInformation.Y * (double)(1 / this.ScaleFactor) * this.renderingInformation.ImageHeight;
@@ -800,6 +809,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
                         this.ContinueProcess = true;
                         ImgProcessorInputs inputs = new ImgProcessorInputs();
                         inputs.ImgDifference = Difference;
+                        this.ImgBatch = Difference;
                         inputs.UseClahe = true;
                         inputs.AutoProcess = this.renderingInformation.AutoProcessImages;
                         inputs.ScaleFactor = this.ScaleFactor;
@@ -815,8 +825,8 @@ namespace SeldeTia.Imaging.VolumeRendering {
                         inputs.imageSaveInfo = imageSavingInformation;
 
                         // CurrentImageCount and FileList are updated straight after the
-                        // asynchronous start. They are not updated when the worker finishes, so
-                        // the next call treats these files as handled even if processing fails.
+                        // asynchronous start. If processing fails, RunWorkerCompleted takes the
+                        // batch back out of both.
                         // The worker numbers its output from the count captured in inputs, so the
                         // temp file names continue in sequence across batches.
                         this.imgprocessorWorker.RunWorkerAsync(inputs);                         
