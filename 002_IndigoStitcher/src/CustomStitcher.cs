@@ -49,8 +49,7 @@ namespace IndigoStitcher
 
 
         /// <summary>
-        /// LoadImages takes a Resize argument but does not assign this field, so tiles are always
-        /// scaled by 0.5 here.
+        /// The scale LoadImages is given; every tile is resized by it.
         /// </summary>
         private double ImageResize = 0.5;
 
@@ -100,6 +99,7 @@ namespace IndigoStitcher
         {
             InvertHorizontal = HorizontalReverse;
             InvertVertical = VerticalReverse;
+            ImageResize = Resize;
             RowPaths = Tools.GetRowPaths(Path, ImagesPerRow, false, false, -1);
             // Columns is the number of rows of paths returned, and Rows is the number of tiles in
             // each; the two names are swapped relative to their meaning in the offset lists.
@@ -190,14 +190,15 @@ namespace IndigoStitcher
 
         private void ApplyAllRowsWorker_DoWork(object sender, DoWorkEventArgs e)
         {
-            // Clears and refills ImageRows on the worker thread, so a column preview must not read
-            // ImageRows while this is running.
-            ImageRows.Clear();
+            // The rows are built into a new list that replaces ImageRows when it is complete, so a
+            // column preview reads the previous rows meanwhile.
+            List<Image<Bgr, byte>> Rows = new List<Image<Bgr, byte>>();
             for (int i = 0; i < RowPaths.Count(); i++)
             {
-                ImageRows.Add(ApplyFullRow(i));
-                UpdatePreviewUI(ImageRows[i]);
+                Rows.Add(ApplyFullRow(i));
+                UpdatePreviewUI(Rows[i]);
             }
+            ImageRows = Rows;
 
 
         }

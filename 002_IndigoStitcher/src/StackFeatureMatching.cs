@@ -119,8 +119,8 @@ namespace IndigoStitcher
             ImageStackImages = new List<List<string>>();
             Tools.LogToFile(logger, Tools.LogLevels.Info,"Z Axis Feature Finder", "Loading Images...");
 
-            // Completed is overwritten on each pass, so after the loop it holds the check for the
-            // last folder only. An empty list leaves it false.
+            // The first missing folder ends the check with Completed false. An empty list leaves
+            // it false.
             foreach (string Folder in Folders)
             {
                 if (Tools.CheckIfFolderExists(Folder))
@@ -133,6 +133,7 @@ namespace IndigoStitcher
                     Completed = false;
                     Console.WriteLine("Error checking if folder exists" + Folder);
                     Tools.LogToFile(logger, Tools.LogLevels.Error, "Z Axis Feature Finder", "Folder does not exist/error checing :" + Folder);
+                    break;
                 }
             }
 
@@ -321,20 +322,19 @@ namespace IndigoStitcher
                     }
                     else
                     {
-                        // When matching fails, the previous pair's transform is reused. At i = 0
-                        // there is no previous entry, so the index throws and the catch below logs
-                        // it.
+                        // When matching fails, the last transform is reused. With none yet, the
+                        // pair cannot use interpolation and is only logged.
                         try
                         {
-                            if (CurrentMatchArray[i - 1] != null)
+                            if (CurrentMatchArray.Count() != 0)
                             {
 
-                                // The copy is added at index i, so the CurrentMatchArray[i] reads
+                                // The copy is added last, so the CurrentMatchArray.Last() reads
                                 // below use the transform that was reused.
-                                CurrentMatchArray.Add(CurrentMatchArray[i - 1]);
+                                CurrentMatchArray.Add(CurrentMatchArray.Last());
                                 Tools.LogToFile(logger, Tools.LogLevels.Error, "Stack alignment", "Error aligning {" + StackList[i] + "," + StackList[i + 1] + "} interplation used");
                                 FinalImage = new Image<Gray, byte>(0, 0);
-                                FinalImage = ToolsOpenCV.ApplyZTransform(CurrentMatchArray[i].ImageSizes[0], CurrentMatchArray[i].ImageSizes[1], ImageB, CurrentMatchArray[i].vp_Points, CurrentMatchArray[i].FeaturePoints, MatcherPropeties.UsePerspectiveWarping, MatcherPropeties.warperColour);
+                                FinalImage = ToolsOpenCV.ApplyZTransform(CurrentMatchArray.Last().ImageSizes[0], CurrentMatchArray.Last().ImageSizes[1], ImageB, CurrentMatchArray.Last().vp_Points, CurrentMatchArray.Last().FeaturePoints, MatcherPropeties.UsePerspectiveWarping, MatcherPropeties.warperColour);
                                 try
                                 {
                                     FinalImage.Save(Tools.ImageSavePathCreator(saveDetails.SaveFolder, saveDetails.ImagePrefix, ImgCount, saveDetails.ImageSaveType,true,false));
@@ -676,8 +676,9 @@ namespace IndigoStitcher
                     Success = true;
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                Tools.LogToFile(logger, Tools.LogLevels.Error, "Z Axis Feature Finder", "Exception thrown while aligning{" + ex.ToString() + "}");
             }
 
             return OutputImage;

@@ -607,6 +607,7 @@ namespace IndigoStitcher
                             //Not sure if there is any reason to keep running with this error.
                             Tools.LogToFile(logger, Tools.LogLevels.Error, "Stitcher", "Not enough key points detected for image (Column)");
                             UpdateNotification("Not enough key points detected for image)");
+                            return true;
                         }
                     }
                     else
@@ -651,9 +652,11 @@ namespace IndigoStitcher
                             }
                             else
                             {
-                                //Not sure if there is any reason to keep running with this error.
+                                // A join without a match is an error: no preset is saved with a
+                                // column transform missing.
                                 Tools.LogToFile(logger, Tools.LogLevels.Error, "Stitcher", "Not enough key points detected for image (Column " + I.ToString() + ")");
                                 UpdateNotification("Not enough key points detected for image(Column " + I.ToString() + ")");
+                                return true;
                             }
                         }
                         else
@@ -929,16 +932,15 @@ namespace IndigoStitcher
             try
             {
                 CurrentImage = ApplyTransforms(ApplyStitchPath, Blending[0], Blending[1], ColBlending, RowBlending, WarperColour);
-                // Save failures are swallowed. Completion is reported either way.
-                try { CurrentImage.Save(ImagePath); } catch { }
-                StitchError = false;
+                // A failed save sets the error flag, and completion then reports the error.
+                try { CurrentImage.Save(ImagePath); StitchError = false; } catch { StitchError = true; }
             }
             catch
             {
-
+                StitchError = true;
             }
             
-            UpdateMethodComplete("Apply Stitch Complete");
+            UpdateMethodComplete(StitchError ? "An error occured while stitching." : "Apply Stitch Complete");
 
         }
 
@@ -1632,9 +1634,11 @@ namespace IndigoStitcher
                     }
                     else
                     {
-                        // Any failure while reading resolution is ignored, and ResX/ResY keep
-                        // whatever was set so far.
-                        ResX = ResY = data.DistancePerPixel * resize;
+                        // The tags take pixels per centimetre, and a resized pixel spans
+                        // DistancePerPixel / resize centimetres. For example, 0.0002 at 0.5 gives
+                        // 2500. Any failure while reading resolution is ignored, and ResX/ResY
+                        // keep whatever was set so far.
+                        ResX = ResY = resize / data.DistancePerPixel;
                         Console.WriteLine("Distance per pixel=" + data.DistancePerPixel);
                     }
                    

@@ -41,8 +41,9 @@ namespace CalleNo
             else
             {
                 double res = (double)updnDistancePerPixel.Value;
-                // Scales the entered distance by 10000, e.g. 0.5 becomes 5000.
-                res = res * 10000;
+                // Converts the entered micrometres per pixel to centimetres, e.g. 0.5 becomes
+                // 0.00005, the unit of the resolution tags the stitcher writes.
+                res = res / 10000;
 
                 Console.WriteLine(res);
                 Resolution = res;
