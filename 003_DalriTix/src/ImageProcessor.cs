@@ -54,17 +54,17 @@ public class ImageProcessor
         var SavingVars = e.Argument as DalriTix.Util.SavingInformation;
         foreach (var image in Images)
         {
-            Image<Bgr, byte> img = new(image);
+            Image<Bgr, byte> img;
             // ProcessImages also rewrites Resolution and ResolutionArray, so after a batch they
             // describe the last saved file, not the preview.
-            img = ProcessImages(processing, img);
+            using (Image<Bgr, byte> loaded = new(image))
+                img = ProcessImages(processing, loaded);
             img.Save(SeldeTia.Util.DirectoryTools.ImageSavePathCreator(SavingVars.SaveFolder,
                 SavingVars.SaveImgPrefix, counter, SavingVars.SaveImgType, true));
             // Progress is reported before counter is incremented. With 4 files this sends 0, 25,
             // 50, 75, and the loop ends without a 100.
             ImageProcessorSaveWorker.ReportProgress((int)(counter * 100 / count));
-            // Only the processed copy is disposed. The image loaded from disk is left to the
-            // collector, which the forced collection below runs once per file.
+            // The image loaded from disk is disposed above, the processed copy here.
             img.Dispose();
             counter++;
             GC.Collect();
@@ -121,7 +121,7 @@ public class ImageProcessor
     }
 
     /// <summary>
-    /// Extension matching is case-sensitive, so ".JPG" or ".PNG" files are skipped. Duplicates are
+    /// Extension matching ignores case, so ".JPG" or ".PNG" files are taken too. Duplicates are
     /// not filtered. ImageFolderPath ends up as the folder of the last existing file in the array.
     /// </summary>
     public void AppendImages(string[] ImageArray)
@@ -133,8 +133,9 @@ public class ImageProcessor
                 var file = new FileInfo(file1);
                 ImageFolderPath = file.DirectoryName;
                 Console.WriteLine(file.Extension);
-                if (file.Extension == ".jpeg" || file.Extension == ".jpg" || file.Extension == ".tiff" ||
-                    file.Extension == ".tif" || file.Extension == ".bmp" || file.Extension == ".png")
+                var extension = file.Extension.ToLowerInvariant();
+                if (extension == ".jpeg" || extension == ".jpg" || extension == ".tiff" ||
+                    extension == ".tif" || extension == ".bmp" || extension == ".png")
                 {
                     try
                     {
@@ -204,13 +205,15 @@ public class ImageProcessor
 
     /// <summary>
     /// Exceptions are only logged. RunWorkerCompleted still fires and CurrentImage keeps its
-    /// previous value.
+    /// previous value; otherwise the previous image is disposed once replaced.
     /// </summary>
     private void ImageProcessorWorker_DoWork(object? sender, DoWorkEventArgs e)
     {
         try
         {
+            var previous = CurrentImage;
             CurrentImage = ProcessImages(processing, OriginalImage);
+            previous.Dispose();
             GC.Collect();
         }
         catch (Exception Er)

@@ -88,7 +88,7 @@ namespace CalleNo.Tests
         }
 
         [Fact]
-        public void AppendImagesAddsExistingFilesWithLowerCaseImageExtensionsOnly()
+        public void AppendImagesAddsExistingFilesWithImageExtensionsOfAnyCase()
         {
             var folder = TempFolder();
             var names = new[] { "a.jpg", "b.JPG", "c.txt", "e.png" };
@@ -98,7 +98,7 @@ namespace CalleNo.Tests
 
             processor.AppendImages(names.Concat(new[] { "d.bmp" }).Select(n => Path.Combine(folder, n)).ToArray());
 
-            Assert.Equal(new[] { Path.Combine(folder, "a.jpg"), Path.Combine(folder, "e.png") }, processor.Images);
+            Assert.Equal(new[] { "a.jpg", "b.JPG", "e.png" }.Select(n => Path.Combine(folder, n)), processor.Images);
             Assert.Equal(folder, processor.ImageFolderPath);
         }
 
