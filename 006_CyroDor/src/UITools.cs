@@ -99,11 +99,12 @@ namespace CyroDor
         }
 
         /// <summary>
-        /// Raises no PanZoomChange, so listeners are not told of this change.
+        /// Raises PanZoomChange after the value is set.
         /// </summary>
         public void SetImagePanAndZoom(bool Pan_Zoom)
         {
             EnableImagePanZoom = Pan_Zoom;
+            InvokePanZoomChange();
         }
 
         public bool GetImagePanAndZoom()
