@@ -156,10 +156,9 @@ namespace MiteRex
 
                                         }
 
-                                        // Integer division happens before the conversion to
-                                        // double, so this is 0 for every folder.
-                                        double progress = Folderindex / FolderCount;
-                                        Console.WriteLine((Folderindex / FolderCount));
+                                        // The fraction of folders done before this one.
+                                        double progress = (double)Folderindex / FolderCount;
+                                        Console.WriteLine(progress);
                                         Events.UpdateInvoke("Progress: " + Folderindex.ToString() + "/" + FolderCount);
                                         Folderindex++;
 

@@ -140,7 +140,7 @@ namespace CalleNo.DeviceTests
             Assert.Equal(0, z.MoveMM(0.005m));
             Assert.Equal(0, z.Home());
             Assert.True(WaitFor(() => motor.Commands.Contains("/1A1000R")));
-            string[] moves = motor.Commands.SkipWhile(c => c != "1j256R").Skip(1).Where(c => c != "/1?0").ToArray();
+            string[] moves = motor.Commands.SkipWhile(c => c != "/1j256R").Skip(1).Where(c => c != "/1?0").ToArray();
             Assert.Equal(new[] { "/1P100R", "/1D100R", "/1A5R", "/1P2R", "/1A1000R" }, moves);
 
             Assert.True(WaitFor(() => z.Properties.StepPosition == 1000 && z.Properties.RealPosition == 2m));

@@ -113,8 +113,8 @@ namespace MiteRex.HighLevelDeviceControl
                             String tempX = line.Split('|')[2].Split(':')[1];
                             Boolean _isValid = int.TryParse(tempX, out X);
                             String tempY = line.Split('|')[3].Split(':')[1];
-                            _isValid = int.TryParse(tempY, out Y);
-                            // Only the Y parse result is checked, so a bad X value is stored as 0.
+                            _isValid &= int.TryParse(tempY, out Y);
+                            // The values are stored only when both X and Y parse.
                             if (_isValid)
                             {
                                 Properties.JoystickValues = new int[] { X, Y };
@@ -175,8 +175,14 @@ namespace MiteRex.HighLevelDeviceControl
                 // The handler is detached during calibration so the board's replies are not
                 // consumed as joystick lines.
                 MicroController.DataReceived -= MicroController_DataReceived;
-                controlBoard.Calibrate(MicroController);
-                MicroController.DataReceived += MicroController_DataReceived;
+                try
+                {
+                    controlBoard.Calibrate(MicroController);
+                }
+                finally
+                {
+                    MicroController.DataReceived += MicroController_DataReceived;
+                }
             }
             else
                 throw new Exception("Controller not connected");

@@ -59,6 +59,7 @@ namespace MiteRex.HighLevelDeviceControl
                         CM.OriginSearch(xStagePort);
                         xStagePort.DataReceived += new SerialDataReceivedEventHandler(DataRecieved);
                         timerPosition.Interval = 100;
+                        timerPosition.Elapsed -= TimerPosition_Tick;
                         timerPosition.Elapsed += TimerPosition_Tick;
                         timerPosition.Enabled = true;
                         timerPosition.Start();
@@ -90,6 +91,7 @@ namespace MiteRex.HighLevelDeviceControl
 
                         timerPosition.Interval = 100;
                         timerPosition.Enabled = true;
+                        timerPosition.Elapsed -= TimerPosition_Tick;
                         timerPosition.Elapsed += TimerPosition_Tick;
 
                     }
@@ -204,7 +206,10 @@ namespace MiteRex.HighLevelDeviceControl
             else
             {
                 // Raise a event so then the UI thread can handle it 
-                motorError("ERROR",EventArgs.Empty);
+                if (motorError != null)
+                    motorError("ERROR",EventArgs.Empty);
+                else
+                    throw new Exception("Motor not connected.");
             }
         }
         /// <summary>
@@ -285,6 +290,7 @@ namespace MiteRex.HighLevelDeviceControl
             
             tmrSequenceRun.Interval = intervalMs;
             tmrSequenceRun.Enabled = true;
+            tmrSequenceRun.Elapsed -= SequnceShuffle;
             tmrSequenceRun.Elapsed += SequnceShuffle;
             tmrSequenceRun.Start();
 

@@ -41,6 +41,7 @@ namespace MiteRex.HighLevelDeviceControl
                     XY.OriginSearch(xyStagePort);
                     xyStagePort.DataReceived += DataRecieved;
                     timerPosition.Interval = 700;
+                    timerPosition.Elapsed -= TimerPosition_Tick;
                     timerPosition.Elapsed += TimerPosition_Tick;
                     timerPosition.Enabled = true;
                     timerPosition.Start();
@@ -198,8 +199,8 @@ namespace MiteRex.HighLevelDeviceControl
 
         public void SetMontagePosition(int Position)
         {
-            // This compares with a newly created dictionary by reference, so it is always true.
-            if (MontageSequenceProperties.dict != new Dictionary<decimal, decimal[]>())
+            // Positions exist only once CalculateMontagePositions has filled the dictionary.
+            if (MontageSequenceProperties.dict.Count != 0)
             {
                 // Any Position up to maxPosition is accepted, including negative values.
                 if (MontageSequenceProperties.maxPosition >= Position || MontageSequenceProperties.maxPosition == Position)
@@ -217,7 +218,7 @@ namespace MiteRex.HighLevelDeviceControl
 
         public void MoveNextMontagePosition()
         {
-            if (MontageSequenceProperties.dict != new Dictionary<decimal, decimal[]>())
+            if (MontageSequenceProperties.dict.Count != 0)
             {
                 decimal[] Points = MontageSequenceProperties.PositionNext();
                 Move(Points, (decimal)50, 30, 30);
@@ -230,7 +231,7 @@ namespace MiteRex.HighLevelDeviceControl
 
         public void MovePreviousMontagePosition()
         {
-            if (MontageSequenceProperties.dict != new Dictionary<decimal, decimal[]>())
+            if (MontageSequenceProperties.dict.Count != 0)
             {
                 decimal[] Points = MontageSequenceProperties.PositionPrevious();
                 Move(Points, (decimal)50, 30, 30);

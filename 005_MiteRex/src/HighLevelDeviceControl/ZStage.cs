@@ -92,7 +92,7 @@ namespace MiteRex.HighLevelDeviceControl
                         }
                         else if (ReturnString.Contains("?/1") || ReturnString.Contains("?/2") || ReturnString.Contains("?/3"))
                         {
-                            zStagePort.Write("1?R\r\n");
+                            zStagePort.Write("/1?R\r\n");
                         }
                     }
                     catch { }

@@ -75,9 +75,9 @@ namespace MiteRex.LowLevelDeviceControl
             int ERROR_STATE = 0;
             try
             {
-                MicroControllerPort.WriteLine("#OFF~");
                 try
                 {
+                    MicroControllerPort.WriteLine("#OFF~");
                     MicroControllerPort.ReadLine();
                 }
                 catch
@@ -89,7 +89,7 @@ namespace MiteRex.LowLevelDeviceControl
             }
             catch (Exception E)
             {
-                E.ToString();
+                ERROR = E.ToString();
                 ERROR_STATE = 1;
 
             }
@@ -236,13 +236,20 @@ namespace MiteRex.LowLevelDeviceControl
             int ERROR_STATE = 0;
             try
             {
-                MicroControllerPort.WriteLine("XControllerX");
+                // The board may be gone already; the port is closed all the same.
+                try
+                {
+                    MicroControllerPort.WriteLine("XControllerX");
+                }
+                catch
+                {
+                }
                 MicroControllerPort.Close();
                 ERROR_STATE = 0;
             }
             catch (Exception E)
             {
-                E.ToString();
+                ERROR = E.ToString();
                 ERROR_STATE = 1;
 
             }
@@ -303,7 +310,7 @@ namespace MiteRex.LowLevelDeviceControl
             }
             catch(Exception E)
             {
-                E.ToString();
+                ERROR = E.ToString();
                 ERROR_STATE = 1;
             }
 
@@ -461,7 +468,10 @@ namespace MiteRex.LowLevelDeviceControl
 
                 optoPort.Write(serBufOpto, 0, serBufOpto.Length);
             }
-            catch { }
+            catch (Exception E)
+            {
+                throw new Exception("Focus not moved", E);
+            }
         }
         public int CloseSession(ref string ID_ERROR, SerialPort optoPort)
         {
@@ -672,7 +682,7 @@ namespace MiteRex.LowLevelDeviceControl
                     ZPort.Write("/1m30R\r\n");
                     ZPort.Write("/1h10R\r\n");
                     //set microsteps
-                    ZPort.Write("1j256R\r\n");
+                    ZPort.Write("/1j256R\r\n");
 
 
                 }
@@ -773,7 +783,7 @@ namespace MiteRex.LowLevelDeviceControl
             }
             catch (Exception E)
             {
-                E.ToString();
+                ERROR = E.ToString();
                 ERROR_STATE = 1;
 
             }
@@ -1110,7 +1120,7 @@ namespace MiteRex.LowLevelDeviceControl
             }
             catch (Exception E)
             {
-                E.ToString();
+                ERROR = E.ToString();
                 ERROR_STATE = 1;
 
             }

@@ -317,13 +317,14 @@ namespace SeldeTia.Imaging.VolumeRendering {
         {
             if (On)
             {
-
+                // A light that is still on is taken out before its replacement goes in.
+                this.RenderWindow.GetRenderers().GetFirstRenderer().RemoveLight(this.light);
                 this.light = vtkLight.New();
                 double[] vol_Pos = this.tempVolume.GetPosition();
                 this.light.SetFocalPoint(vol_Pos[0], vol_Pos[1], vol_Pos[2]);
                 // The light sits 200 units along +X from the volume position, in the voxel units
-                // of the unit-spaced data. A new light is created each time it is switched on, and
-                // only the latest one can be removed when it is switched off.
+                // of the unit-spaced data. A new light is created each time it is switched on, so
+                // only one is ever in the renderer.
                 this.light.SetPosition(vol_Pos[0] + 200, vol_Pos[1], vol_Pos[2]);
                 this.light.SetLightTypeToSceneLight();
                 this.light.SetIntensity(0.5);
