@@ -53,7 +53,7 @@ namespace IndigoStitcher
         /// </summary>
         private double ImageResize = 0.5;
 
-        public NLog.Logger logger = (Logger)null;
+        public NLog.Logger logger = null;
 
         private BackgroundWorker ApplyAllRowsWorker = new BackgroundWorker();
         public PresetStitchVariables PresetStitchVariables = new PresetStitchVariables();
@@ -69,7 +69,7 @@ namespace IndigoStitcher
             EventHandler<Image<Bgr, byte>> uiPreviewUpdate = this.UIPreviewUpdate;
             if (uiPreviewUpdate == null)
                 return;
-            uiPreviewUpdate((object)this, ImageUpdate);
+            uiPreviewUpdate(this, ImageUpdate);
         }
         public event EventHandler<bool> PreviewIsBusy;
 
@@ -78,7 +78,7 @@ namespace IndigoStitcher
             EventHandler<bool> previewIsBusy = this.PreviewIsBusy;
             if (previewIsBusy == null)
                 return;
-            previewIsBusy((object)this, Busy);
+            previewIsBusy(this, Busy);
         }
 
 
@@ -133,10 +133,9 @@ namespace IndigoStitcher
         public Image<Bgr, byte> ApplyFullRow(int Row)
         {
 
-            List<string> RowList = new List<string>();
+            List<string> RowList = RowPaths[Row];
             int CummulativeHeight = 0, CummulativeX = 0;
 
-            RowList = RowPaths[Row];
             Image<Bgr, byte> ApplyResult = new Image<Bgr, byte>(RowList[0]);
             ApplyResult = ApplyResult.Resize(ImageResize, Inter.Area);
 

@@ -17,12 +17,11 @@ namespace IndigoStitcher
                 if (File.Exists(SavePath))
                     File.Delete(SavePath);
 
-                IndigoStitchingDetails stitchingDetails = Class;
                 // The details are serialized as they are, the shape CollectStitcherJSON reads.
-                var json = JsonConvert.SerializeObject(stitchingDetails);
+                var json = JsonConvert.SerializeObject(Class);
                 using (StreamWriter sw = new StreamWriter(SavePath, true))
                 {
-                    sw.WriteLine(json.ToString());
+                    sw.WriteLine(json);
                     sw.Close();
                 }
                 _bReturn = true;
@@ -44,8 +43,7 @@ namespace IndigoStitcher
                 // A missing file or unreadable JSON ends in the message box and false, and Class
                 // is then left as it was.
                 string json = File.ReadAllText(ReadPath);
-                var Workspace = JsonConvert.DeserializeObject<IndigoStitchingDetails>(json);
-                Class = Workspace;
+                Class = JsonConvert.DeserializeObject<IndigoStitchingDetails>(json);
                 _bReturn = true;
             }
             catch

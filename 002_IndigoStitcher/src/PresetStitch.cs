@@ -103,7 +103,7 @@ namespace IndigoStitcher
            new Point(vP.X[2],vP.Y[2]),
            new Point(vP.X[3],vP.Y[3])
             }
-            ); ;
+            );
 
             return p;
         }

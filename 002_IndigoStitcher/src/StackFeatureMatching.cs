@@ -302,7 +302,6 @@ namespace IndigoStitcher
                         
                         try
                         {
-                            FinalImage = new Image<Gray, byte>(0, 0);
                             FinalImage = FeatureMatchedImage;
                         }
                         catch(Exception ex)
@@ -333,7 +332,6 @@ namespace IndigoStitcher
                                 // below use the transform that was reused.
                                 CurrentMatchArray.Add(CurrentMatchArray.Last());
                                 Tools.LogToFile(logger, Tools.LogLevels.Error, "Stack alignment", "Error aligning {" + StackList[i] + "," + StackList[i + 1] + "} interplation used");
-                                FinalImage = new Image<Gray, byte>(0, 0);
                                 FinalImage = ToolsOpenCV.ApplyZTransform(CurrentMatchArray.Last().ImageSizes[0], CurrentMatchArray.Last().ImageSizes[1], ImageB, CurrentMatchArray.Last().vp_Points, CurrentMatchArray.Last().FeaturePoints, MatcherPropeties.UsePerspectiveWarping, MatcherPropeties.warperColour);
                                 try
                                 {
@@ -567,7 +565,7 @@ namespace IndigoStitcher
         {
             Tools.LogToFile(logger, Tools.LogLevels.Info,"Z Axis Feature Finder", "Begining Z align test {" + Image1Path + "," + Image2Path + "}");
 
-            bool Success = false; ;
+            bool Success = false;
             try
             {
 
@@ -645,7 +643,7 @@ namespace IndigoStitcher
         /// <returns></returns>
         public Image<Gray, byte> AlignZ(Image<Gray, Byte> Image1, Image<Gray, Byte> Image2, ref PointF[] destPts, ref VectorOfPoint vp, ref Size[] ImageSizes, bool[] resize)
         {
-            bool Success = false; ;
+            bool Success = false;
             Image<Gray, byte> OutputImage = null;
             try
             {

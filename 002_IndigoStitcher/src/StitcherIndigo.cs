@@ -93,7 +93,7 @@ namespace IndigoStitcher
         /// </summary>
         public bool Cancelled = false;
         Point rowDrift=new Point(0 , 0);
-        Point colDrift = new Point(0, 00);
+        Point colDrift = new Point(0, 0);
         public bool FlipImage = true;
         bool AutoAvoid = true;
         bool ApplyOneRowToAll = true;
@@ -1276,10 +1276,10 @@ namespace IndigoStitcher
                 // A new VectorOfPoint per pair, but every pair gets the same four corners.
                 VecRow.Add(new VectorOfPoint(rowValues));
                 VecRowRotation.Add(Rotation);
-                PointF[] FltTrans = new PointF[4] {     (PointF)rowValues[0],    
-                                                                                 (PointF)rowValues[1],  
-                                                                                  (PointF)rowValues[2],                                                                                
-                                                                                 (PointF)rowValues[3] };
+                PointF[] FltTrans = new PointF[4] {     rowValues[0],    
+                                                                                 rowValues[1],  
+                                                                                  rowValues[2],                                                                                
+                                                                                 rowValues[3] };
 
                 VecRowDest.Add(FltTrans);
                 Console.WriteLine("Row part" + i + " added");
@@ -1305,8 +1305,8 @@ namespace IndigoStitcher
 
             List<VectorOfPoint> VecCol = new List<VectorOfPoint>();
             List<PointF[]> VecColDest = new List<PointF[]>();
-            PointF[] VecColDestPoint = new PointF[] {   (PointF)ColValues[0],(PointF)ColValues[1],(PointF)ColValues[2],
-                (PointF)ColValues[3],};
+            PointF[] VecColDestPoint = new PointF[] {   ColValues[0],ColValues[1],ColValues[2],
+                ColValues[3],};
 
             // n rows need n-1 joins. For example, 4 rows give 3 column entries.
             for (int i = 0; i < Cols - 1; i++)
@@ -1362,10 +1362,10 @@ namespace IndigoStitcher
             {
                 check++;
                 Point[] rowClassic = new Point[4] { rowValues[i], rowValues[i], rowValues[i], rowValues[i]};
-                PointF[] FltTrans = new PointF[4] {     (PointF)rowValues[i],
-                                                                                 (PointF)rowValues[i],
-                                                                                  (PointF)rowValues[i],
-                                                                                 (PointF)rowValues[i] };
+                PointF[] FltTrans = new PointF[4] {     rowValues[i],
+                                                                                 rowValues[i],
+                                                                                  rowValues[i],
+                                                                                 rowValues[i] };
 
                 VecRowDest.Add(FltTrans);
                 VecRow.Add(new VectorOfPoint(rowClassic));
@@ -1395,8 +1395,8 @@ namespace IndigoStitcher
 
                 Point[] ColClassic = new Point[4] {ColValues[i],ColValues[i],ColValues[i],
              ColValues[i] };
-                PointF[] VecColDestPoint = new PointF[] {(PointF)ColValues[i],(PointF)ColValues[i],(PointF)ColValues[i],
-             (PointF)ColValues[i] };
+                PointF[] VecColDestPoint = new PointF[] {ColValues[i],ColValues[i],ColValues[i],
+             ColValues[i] };
                 VecCol.Add(new VectorOfPoint(ColClassic));
                 VecColDest.Add(VecColDestPoint);
 
@@ -1441,10 +1441,10 @@ namespace IndigoStitcher
             List<PointF[]> VecRowDest = new List<PointF[]>();
             for (int i = 0; i < ImagesPerRows; i++)//X
             {
-                PointF[] FltTrans = new PointF[4] {     (PointF)rowValues[0],
-                                                                                 (PointF)rowValues[1],
-                                                                                  (PointF)rowValues[2],
-                                                                                 (PointF)rowValues[3] };
+                PointF[] FltTrans = new PointF[4] {     rowValues[0],
+                                                                                 rowValues[1],
+                                                                                  rowValues[2],
+                                                                                 rowValues[3] };
 
                 VecRowDest.Add(FltTrans);
                 VecRow.Add(new VectorOfPoint(rowValues));
@@ -1462,8 +1462,8 @@ namespace IndigoStitcher
 
             List<VectorOfPoint> VecCol = new List<VectorOfPoint>();
             List<PointF[]> VecColDest = new List<PointF[]>();
-             PointF[] VecColDestPoint = new PointF[] {   (PointF)ColValues[0],(PointF)ColValues[1],(PointF)ColValues[2],
-              (PointF)ColValues[3],};
+             PointF[] VecColDestPoint = new PointF[] {   ColValues[0],ColValues[1],ColValues[2],
+              ColValues[3],};
 
             for (int i = 0; i < Cols - 1; i++)
             {
@@ -1557,8 +1557,7 @@ namespace IndigoStitcher
             Console.WriteLine("Saving image");
             int width = Image16.Width;
             int height = Image16.Height;
-            string path = FilePath;
-            using (Tiff output = Tiff.Open(path, "w"))
+            using (Tiff output = Tiff.Open(FilePath, "w"))
             {
                 output.SetField(TiffTag.IMAGEWIDTH, new object[] { width });
                 output.SetField(TiffTag.IMAGELENGTH, new object[] { height });
@@ -1667,8 +1666,7 @@ namespace IndigoStitcher
                                 else
                                 {
                                     Image<Gray, byte> ToBeSaved = ApplyTransforms(folder, Blending[0], Blending[1], ColBlending, RowBlending, WarperColour);
-                                    var c = Tools.ImageSavePathCreator(data.SaveFolder, data.ImagePrefix, CurrentStack, data.ImageSaveType);
-                                    ToBeSaved.Save(c);
+                                    ToBeSaved.Save(Tools.ImageSavePathCreator(data.SaveFolder, data.ImagePrefix, CurrentStack, data.ImageSaveType));
                                 }
                                
                             }

@@ -413,14 +413,12 @@ namespace IndigoStitcher
             int Y = (int)-TransformationMatrix[1, 2];
             Image<Gray, byte> ContoursG = WarpPerspectiveG.Copy();
             Image<Gray, byte> WarpPerspectiveEdge = WarpPerspective.Copy();
-            Image<Gray, byte> ContoursIF = AdjustedMask;
             Image<Gray, byte> EdgesB = new Image<Gray, byte>(Width, Height, new Gray(0));
             EdgesB.ROI = new Rectangle(0, 0, InputImage[1].Width, InputImage[1].Height);
             GetContours(InputImage[1], ChainApproxMethod.ChainApproxNone).CopyTo(EdgesB);
             EdgesB.ROI = new Rectangle();
-            Image<Gray, byte> Intersection = ContoursIF.And(EdgesB);
-            EdgesB.Copy(ContoursIF, EdgesB);
-            int Percent = Percentage;
+            Image<Gray, byte> Intersection = AdjustedMask.And(EdgesB);
+            EdgesB.Copy(AdjustedMask, EdgesB);
             int Length = 20;
             // Update  our previous length variables for the next iteration of ApplyTransform where source for transformation is in a differnt compared to the destination image.
             // The minimums value was the x and y values from the transform vector.
@@ -431,7 +429,7 @@ namespace IndigoStitcher
                 case Enums.CornerFading.Row:
                     // The blend band is the given percentage of the X shift. For 10% of 300 px
                     // that is 30 px, and a zero shift gives a zero-width band.
-                    Length = Percent * Math.Abs(X) / 100;
+                    Length = Percentage * Math.Abs(X) / 100;
                     if (AddRowBlending)
                     {
                         // Make sure that both images are in the right position before the blend takes effect.
@@ -452,7 +450,7 @@ namespace IndigoStitcher
                 case Enums.CornerFading.Col:
                     // In column mode the ROIs are set but no blend is written, so column fading
                     // has no effect on this result.
-                    Length = Percent * Math.Abs(Y) / 100;
+                    Length = Percentage * Math.Abs(Y) / 100;
                     if (AddColBlending)
                     {
                         ContoursG.ROI = new Rectangle(0, Math.Abs(Y), InputImage[0].Width, Length);
@@ -559,7 +557,6 @@ namespace IndigoStitcher
             int Y = (int)-TransformationMatrix[1, 2];
             Image<Gray, byte> Test = InputImage[0].Copy();
             Image<Gray, byte> Test2 = InputImage[1].Copy();
-            int Percent = Percentage;
             int Length = 20;
             // Update              our previous length variables for the next iteration of ApplyTransform where source for transformation is in a differnt compared to the destination image.
             // The minimums value        was the x and y values from the transform vector.
@@ -569,7 +566,7 @@ namespace IndigoStitcher
             switch (CornerFadingType)
             {
                 case Enums.CornerFading.Row:
-                    Length = Percent * Math.Abs(X) / 100;
+                    Length = Percentage * Math.Abs(X) / 100;
                     if (AddRowBlending)
                     {
                         // If our top value image has a peak value.
@@ -633,7 +630,7 @@ namespace IndigoStitcher
                         {
                             if (!UsePerspectiveWarping)
                             {
-                                Test.ROI = new Rectangle(InputImage[0].Width + PreviousLength[0] - Length, Math.Abs((int)Y), Length, InputImage[1].Height - Y);
+                                Test.ROI = new Rectangle(InputImage[0].Width + PreviousLength[0] - Length, Math.Abs(Y), Length, InputImage[1].Height - Y);
                                 Test2.ROI = new Rectangle(InputImage[1].Width - Length, 0, Length, InputImage[1].Height - Y);
                                 Image<Gray, byte> Shift = MergeGradientHorizontal(Test2, Test);
                                 Img.ROI = Rectangle.Empty;
@@ -682,7 +679,7 @@ namespace IndigoStitcher
                 case Enums.CornerFading.Col:
                     if (AddColBlending)
                     {
-                        Length = Percent * Math.Abs(Y) / 100;
+                        Length = Percentage * Math.Abs(Y) / 100;
                         if (TransformationMatrix[0, 2] > 0)
                         {
                             // A positive X translation offsets the band by the X shift. Only the
@@ -1015,7 +1012,6 @@ namespace IndigoStitcher
             int Y = (int)-matrix[1, 2];
             Image<Gray, byte> Temp1 = InputImage[0].Copy();
             Image<Gray, byte> Temp2 = InputImage[1].Copy();
-            int Percent = Percentage;
             int Length = 20;
             // Update              our previous length variables for the next iteration of ApplyTransform where source for transformation is in a differnt compared to the destination image.
             // The minimums value        was the x and y values from the transform vector.
@@ -1025,7 +1021,7 @@ namespace IndigoStitcher
             switch (CornerFadingType)
             {
                 case Enums.CornerFading.Row:
-                    Length = Percent * Math.Abs(X) / 100;
+                    Length = Percentage * Math.Abs(X) / 100;
                     if (AddRowBlending)
                     {
                         // If our top value image has a peak value.
@@ -1072,7 +1068,7 @@ namespace IndigoStitcher
                             Console.WriteLine("less than 0");
                             if (!UsePerspectiveWarping)
                             {
-                                Temp1.ROI = new Rectangle(InputImage[0].Width + PreviousLength[0] - Length, Math.Abs((int)Y), Length, InputImage[1].Height - Y);
+                                Temp1.ROI = new Rectangle(InputImage[0].Width + PreviousLength[0] - Length, Math.Abs(Y), Length, InputImage[1].Height - Y);
                                 Temp2.ROI = new Rectangle(InputImage[1].Width - Length, 0, Length, InputImage[1].Height - Y);
                                 Image<Gray, byte> Shift = MergeGradientHorizontal(Temp2, Temp1);
                                 Img.ROI = Rectangle.Empty;
@@ -1112,7 +1108,7 @@ namespace IndigoStitcher
                 case Enums.CornerFading.Col:
                     if (AddColBlending)
                     {
-                        Length = Percent * Math.Abs(Y) / 100;
+                        Length = Percentage * Math.Abs(Y) / 100;
 
                         if (matrix[0, 2] > 0)
                         {
@@ -1191,8 +1187,7 @@ namespace IndigoStitcher
             {
                 if (Mask.Data[rows, y, 0] == 0)
                 {
-                    colHeight = y;
-                    return colHeight;
+                    return y;
                 }
             }
             return colHeight;
@@ -1211,7 +1206,7 @@ namespace IndigoStitcher
                 {
                     // 10000 * 0.0255 equals 255, so this line maps the 0..10000 factor onto the
                     // inverted 255..0 grey range.
-                    double value = (255 - (float)factorDivRows * 0.0255f);
+                    double value = (255 - factorDivRows * 0.0255f);
                     Mask[i, J] = new Gray(value);
 
                 }
@@ -1235,7 +1230,7 @@ namespace IndigoStitcher
                 }
                 for (int J = 0; J < Mask.Cols; J++)
                 {
-                    double value = (((float)newVal * 0.0255f));
+                    double value = ((newVal * 0.0255f));
                     Mask[i, J] = new Gray(value);
 
                 }
@@ -1252,7 +1247,7 @@ namespace IndigoStitcher
                 for (int J = 0; J < Mask.Rows; J++)
                 {
                     // Updated float greyscale value determining grad type
-                    double value = (255 - (float)newVal * 0.0255f);
+                    double value = (255 - newVal * 0.0255f);
                     Mask[J, i] = new Gray(value);
                 }
             }
@@ -1267,7 +1262,7 @@ namespace IndigoStitcher
                 float newVal = ((i * 100 / Mask.Cols) * 100);
                 for (int J = 0; J < Mask.Rows; J++)
                 {
-                    double value = ((float)newVal * 0.0255f);
+                    double value = (newVal * 0.0255f);
                     Mask[J, i] = new Gray(value);
                 }
             }
