@@ -101,17 +101,15 @@ namespace IndigoStitcher
             InvertVertical = VerticalReverse;
             ImageResize = Resize;
             RowPaths = Tools.GetRowPaths(Path, ImagesPerRow, false, false, -1);
-            // Columns is the number of rows of paths returned, and Rows is the number of tiles in
-            // each; the two names are swapped relative to their meaning in the offset lists.
-            Columns = RowPaths.Count();
-            Rows = ImagesPerRow;
+            Rows = RowPaths.Count();
+            Columns = ImagesPerRow;
             ImageRowsPose = new List<List<Point>>();
             ImageColsPose = new List<Point>();
                ImageRows = new List<Image<Bgr, byte>>();
-            for (int i = 0; i < Columns; i++)
+            for (int i = 0; i < Rows; i++)
             {
                 List<Point> p = new List<Point>();
-                for (int t = 0; t < Rows; t++)
+                for (int t = 0; t < Columns; t++)
                 {
                     
                     p.Add(new Point(0, 0));
@@ -139,7 +137,7 @@ namespace IndigoStitcher
             Image<Bgr, byte> ApplyResult = new Image<Bgr, byte>(RowList[0]);
             ApplyResult = ApplyResult.Resize(ImageResize, Inter.Area);
 
-            // Only Rows - 1 joins are made; a row with a single tile returns that tile, resized.
+            // Only Columns - 1 joins are made; a row with a single tile returns that tile, resized.
             for (int i = 0; i < ImageRowsPose[Row].Count() - 1; i++)
             {
                 // Add current values to cumulative totals
@@ -222,10 +220,10 @@ namespace IndigoStitcher
             Console.WriteLine($"Y Change = {yChange}");
 
             ImageRowsPose = new List<List<Point>>();
-            for (int i = 0; i < Columns; i++)
+            for (int i = 0; i < Rows; i++)
             {
                 List<Point> p1 = new List<Point>();
-                for (int t = 0; t < Rows; t++)
+                for (int t = 0; t < Columns; t++)
                 {
                     if (UseYAdjuster)
                     {

@@ -257,8 +257,8 @@ namespace IndigoStitcher
                     Image<Gray, byte> nextimage = new Image<Gray, byte>(0, 0);
                     int[] topLeft = new int[2];
                     List<PointF[]> RowDestPoints = new List<PointF[]>() { };
-                    PointF[] testBob = new PointF[0];
-                    int[] poss = new int[2];
+                    PointF[] destPts = new PointF[0];
+                    int[] previousLength = new int[2];
                     for (int RowCount = 0; RowCount < firstrow.Count() - 1; RowCount++)
                     {
                         if (!Cancelled)
@@ -269,18 +269,18 @@ namespace IndigoStitcher
                             VectorOfPoint Translation = null;
                             // The arguments are ordered (new image, accumulated image). Any
                             // exception from matching counts the same as "no match".
-                            try { Translation = ToolsOpenCV.FeatureMatch(nextimage, firstrowimage, Detector, bFMatcher, ref testBob); }
+                            try { Translation = ToolsOpenCV.FeatureMatch(nextimage, firstrowimage, Detector, bFMatcher, ref destPts); }
                             catch { Translation = null; }
                             if (Translation != null)
                             {
                                 double Rotation=ToolsOpenCV.GetRotation(Translation);
-                                // The running image grows with each pair. topLeft and poss carry
+                                // The running image grows with each pair. topLeft and previousLength carry
                                 // offsets from one call to the next, so the pairs must be
                                 // processed left to right.
                                 firstrowimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            firstrowimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
+                                            firstrowimage, nextimage }, Translation, ref topLeft, ref previousLength, Enums.CornerFading.Row, destPts,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
-                                RowDestPoints.Add(testBob);
+                                RowDestPoints.Add(destPts);
                                 InputTrans.Add(Translation);
 
                                 CurrentImage = firstrowimage;
@@ -300,7 +300,7 @@ namespace IndigoStitcher
                                     RowDestPoints.Add(RowDestPoints[RowDestPoints.Count() - 1]);
                                     InputTrans.Add(InputTrans[InputTrans.Count() - 1]);
                                     firstrowimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            firstrowimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
+                                            firstrowimage, nextimage }, Translation, ref topLeft, ref previousLength, Enums.CornerFading.Row, destPts,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
                                     CurrentImage = firstrowimage;
 
@@ -332,9 +332,9 @@ namespace IndigoStitcher
                         CvInvoke.CLAHE(firstimage, 2, new Size(8, 8), firstimage);
                         Image<Gray, byte> nextimage = new Image<Gray, byte>(0, 0);
                         int[] topLeft = new int[2];
-                        int[] poss = new int[2];
+                        int[] previousLength = new int[2];
                         List<PointF[]> rowDestPoints = new List<PointF[]>() { };
-                        PointF[] testBob = new PointF[0];
+                        PointF[] destPts = new PointF[0];
                         for (currentcol = 0; currentcol < row.Count() - 1; currentcol++)
                         {
                             UpdateNotification("Running detection for " + row[currentcol+1] + " & " + row[currentcol]);
@@ -346,13 +346,13 @@ namespace IndigoStitcher
                             // reference row's transforms are replayed by column index.
                             if (!ApplyOneRowToAll)
                             {
-                                try { Translation = ToolsOpenCV.FeatureMatch(nextimage, firstimage, Detector,bFMatcher, ref testBob); }
+                                try { Translation = ToolsOpenCV.FeatureMatch(nextimage, firstimage, Detector,bFMatcher, ref destPts); }
                                 catch { Translation = null; }
                             }
                             else
                             {
                                 Translation = RowTranslations[0][currentcol];
-                                testBob = DestPointsRow[0][currentcol];
+                                destPts = DestPointsRow[0][currentcol];
                             }
                             
                             if (Translation != null)
@@ -360,9 +360,9 @@ namespace IndigoStitcher
                                 double Rotation = ToolsOpenCV.GetRotation(Translation);
 
                                 firstimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            firstimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
+                                            firstimage, nextimage }, Translation, ref topLeft, ref previousLength, Enums.CornerFading.Row, destPts,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
-                                rowDestPoints.Add(testBob);
+                                rowDestPoints.Add(destPts);
                                 InputTrans.Add(Translation);
 
                                 CurrentImage = firstimage;
@@ -388,7 +388,7 @@ namespace IndigoStitcher
                                         rowDestPoints.Add(rowDestPoints[rowDestPoints.Count() - 1]);
                                         InputTrans.Add(InputTrans[InputTrans.Count() - 1]);
                                         firstimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            firstimage, nextimage }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, testBob,
+                                            firstimage, nextimage }, Translation, ref topLeft, ref previousLength, Enums.CornerFading.Row, destPts,
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[0],WarperColour, blendingType,0);
                                         CurrentImage = firstimage;
                                     }
@@ -539,8 +539,8 @@ namespace IndigoStitcher
                 }
                 Image<Gray, byte> nextimage = new Image<Gray, byte>(0, 0);
                 int[] topLeft = new int[2];
-                int[] poss = new int[2];
-                PointF[] testBick = new PointF[0];
+                int[] previousLength = new int[2];
+                PointF[] destPts = new PointF[0];
                 // Matches only one pair of strips, (ApplyOneColToAllVal-1, ApplyOneColToAllVal),
                 // and builds the remaining joins from that one result. The value must be between 1
                 // and the strip count minus one.
@@ -559,11 +559,11 @@ namespace IndigoStitcher
                         }
                        
                        
-                        VectorOfPoint translationcol1 = ToolsOpenCV.FeatureMatch(nextimage, fimage, Detector, bFMatcher, ref testBick);
+                        VectorOfPoint translationcol1 = ToolsOpenCV.FeatureMatch(nextimage, fimage, Detector, bFMatcher, ref destPts);
                         if (translationcol1 != null)
                         {
                             fimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                            fimage, nextimage }, translationcol1, ref topLeft, ref poss, Enums.CornerFading.Col, testBick, PerspectiveWarping, RowBlending, ColBlending, Blending[1],WarperColour, blendingType,0);
+                            fimage, nextimage }, translationcol1, ref topLeft, ref previousLength, Enums.CornerFading.Col, destPts, PerspectiveWarping, RowBlending, ColBlending, Blending[1],WarperColour, blendingType,0);
 
                             int rheight = fimage.Height;
                             int rwidth = fimage.Width;
@@ -580,9 +580,9 @@ namespace IndigoStitcher
                                 // The destination quad's top edge sits at the grown height minus
                                 // twice the vertical crop offset. For example, a height of 1000
                                 // with topLeft[1] of 50 gives a top edge of 900.
-                                PointF[] testboi = new PointF[4] { new Point(translationcol1[0].X, rheight - topLeft[1] * 2), new Point(rwidth, rheight - topLeft[1] * 2), 
+                                PointF[] joinDestPts = new PointF[4] { new Point(translationcol1[0].X, rheight - topLeft[1] * 2), new Point(rwidth, rheight - topLeft[1] * 2), 
                                     new Point(rwidth,translationcol1[2].Y), new Point(translationcol1[3].X,translationcol1[3].Y) };
-                                Point[] advTestBoi = new Point[] { new Point(translationcol1[0].X, rheight - topLeft[1] * 2), new Point(rwidth, rheight - topLeft[1] * 2),
+                                Point[] joinCorners = new Point[] { new Point(translationcol1[0].X, rheight - topLeft[1] * 2), new Point(rwidth, rheight - topLeft[1] * 2),
                                     new Point(rwidth, translationcol1[2].Y), new Point(translationcol1[3].X,translationcol1[3].Y) };
                                 // Grows the tracked size by the step offsets, so the next join is
                                 // placed below and right of the previous one.
@@ -590,10 +590,10 @@ namespace IndigoStitcher
                                 rwidth += Math.Abs(translationcol1[0].X);
                                 // The next iteration reads corners 0, 2 and 3 from this new quad,
                                 // so each join is derived from the one before it.
-                                translationcol1 = new VectorOfPoint(advTestBoi);
+                                translationcol1 = new VectorOfPoint(joinCorners);
                                 ColTranslations.Add(translationcol1);
                                 CurrentImage = fimage;
-                                DestPointsCol.Add(testboi);
+                                DestPointsCol.Add(joinDestPts);
                                 if (!MultiThread)
                                 {
                                     UpdateUI(fimage.Copy().Convert<Bgr, byte>());
@@ -632,16 +632,16 @@ namespace IndigoStitcher
                             // Pairs are matched against the accumulated image, not against the
                             // previous strip alone. The strips must therefore be visited top to
                             // bottom.
-                            VectorOfPoint translationcol1 = ToolsOpenCV.FeatureMatch(nextimage, fimage, Detector, bFMatcher, ref testBick);
+                            VectorOfPoint translationcol1 = ToolsOpenCV.FeatureMatch(nextimage, fimage, Detector, bFMatcher, ref destPts);
                             if (translationcol1 != null)
                             {
                                 fimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                            fimage, nextimage }, translationcol1, ref topLeft, ref poss, Enums.CornerFading.Col, testBick, PerspectiveWarping, RowBlending, ColBlending, Blending[1],WarperColour, blendingType,0);
+                            fimage, nextimage }, translationcol1, ref topLeft, ref previousLength, Enums.CornerFading.Col, destPts, PerspectiveWarping, RowBlending, ColBlending, Blending[1],WarperColour, blendingType,0);
 
                                 ColTranslations.Add(translationcol1);
                                
                                 CurrentImage = fimage;
-                                DestPointsCol.Add(testBick);
+                                DestPointsCol.Add(destPts);
                                 if(!MultiThread)
                                 {
                                     UpdateUI(fimage.Copy().Convert<Bgr, byte>());
@@ -719,7 +719,7 @@ namespace IndigoStitcher
                         firstimage = firstimage.Resize(resize, Inter.Cubic);
                         Image<Gray, byte> nextimage = new Image<Gray, byte>(0, 0);
                         int[] topLeft = new int[2];
-                        int[] poss = new int[2];
+                        int[] previousLength = new int[2];
                         int x;
                         // Rotations must be non-null here, or this throws and the catch returns
                         // the rows built so far.
@@ -731,7 +731,7 @@ namespace IndigoStitcher
                                 nextimage = new Image<Gray, byte>(row[x + 1]);
                                 nextimage = nextimage.Resize(resize, Inter.Cubic);
                                 firstimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                                firstimage, nextimage }, RowTranslations[CurrentRow][x], ref topLeft, ref poss, Enums.CornerFading.Row, DestPointsRow[CurrentRow][x],
+                                                firstimage, nextimage }, RowTranslations[CurrentRow][x], ref topLeft, ref previousLength, Enums.CornerFading.Row, DestPointsRow[CurrentRow][x],
                                                 PerspectiveWarping, RowBlending, ColBlending, Blending[0] /*Specific to outputting row*/,WarperColour, blendingType,0);
                                 UpdateUI(firstimage.Copy().Convert<Bgr, byte>());
                             }
@@ -772,7 +772,7 @@ namespace IndigoStitcher
             Image<Gray, byte> fimage = Rows[0];
             Image<Gray, byte> nextimage = new Image<Gray, byte>(0, 0);
             int[] topLeft = new int[2];
-            int[] poss = new int[2];
+            int[] previousLength = new int[2];
             try
             {
                 if (ReversedPath)
@@ -792,7 +792,7 @@ namespace IndigoStitcher
                         }
 
                         fimage = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            fimage, nextimage }, ColTranslations[x], ref topLeft, ref poss, Enums.CornerFading.Col, DestPointsCol[x],
+                                            fimage, nextimage }, ColTranslations[x], ref topLeft, ref previousLength, Enums.CornerFading.Col, DestPointsCol[x],
                                             PerspectiveWarping, RowBlending, ColBlending, Blending[1],WarperColour, blendingType,0);
                         UpdateUI(fimage.Convert<Bgr, byte>());
                         CurrentImage = fimage;
@@ -1532,15 +1532,15 @@ namespace IndigoStitcher
             CvInvoke.CLAHE(first, 2, new Size(8, 8), first);
             CvInvoke.CLAHE(next, 2, new Size(8, 8), next);
             int[] topLeft = new int[2];
-            int[] poss = new int[2];
-            PointF[] test3 = null;
+            int[] previousLength = new int[2];
+            PointF[] destPts = null;
             // The arguments here are ordered (first, next), the reverse of the row pass. The
             // preview below swaps the images to match.
-            VectorOfPoint Translation = ToolsOpenCV.FeatureMatch(first, next, Detector, bFMatcher, ref test3);
+            VectorOfPoint Translation = ToolsOpenCV.FeatureMatch(first, next, Detector, bFMatcher, ref destPts);
             if (Translation != null)
             {
                 first = ToolsOpenCV.ApplyTransfrom(new Image<Gray, byte>[] {
-                                            next, first }, Translation, ref topLeft, ref poss, Enums.CornerFading.Row, test3, false, false, false, Blending[1],WarperColour, blendingType,0);
+                                            next, first }, Translation, ref topLeft, ref previousLength, Enums.CornerFading.Row, destPts, false, false, false, Blending[1],WarperColour, blendingType,0);
                 UpdateUI(first.Convert<Bgr, byte>());
 
 

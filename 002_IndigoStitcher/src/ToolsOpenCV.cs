@@ -176,40 +176,36 @@ namespace IndigoStitcher
                             // get our rectangle coordinates
                             foreach (Point point in points)
                             {
-                                // The first point seeds only the "max" fields. The "min" fields
-                                // start at 0, so when every point is positive the left/top bounds
-                                // come from the "max" names and the right/bottom bounds from the
-                                // "min" names.
+                                // The first point seeds only minX and minY; maxX and maxY start at 0.
                                 if(counter == 0)
                                 {
-                                    maxX = point.X;
-                                    maxY = point.Y;
+                                    minX = point.X;
+                                    minY = point.Y;
                                     counter++;
                                 }
                                 Console.WriteLine("Point= X:" + point.X.ToString() + "  Y=" + point.Y.ToString());
-                                if(maxY > point.Y)
-                                {
-                                    maxY = point.Y;
-                                }
-                                if(minY < point.Y)
+                                if(minY > point.Y)
                                 {
                                     minY = point.Y;
                                 }
-                                if(minX < point.X)
+                                if(maxY < point.Y)
                                 {
-                                    minX = point.X;
+                                    maxY = point.Y;
                                 }
-                                if(maxX > point.X)
+                                if(maxX < point.X)
                                 {
                                     maxX = point.X;
+                                }
+                                if(minX > point.X)
+                                {
+                                    minX = point.X;
                                 }
 
                             }
                         }
-                        // The names are swapped. maxX and maxY hold the smallest coordinates. For
-                        // points spanning X 10..110 and Y 5..55, this yields the rectangle (10, 5,
+                        // For points spanning X 10..110 and Y 5..55, this yields the rectangle (10, 5,
                         // 100, 50).
-                        rectangle = new Rectangle(maxX, maxY, minX - maxX, minY - maxY);
+                        rectangle = new Rectangle(minX, minY, maxX - minX, maxY - minY);
                         image = image.Erode(10);
                     }
                     catch (Exception e)
@@ -278,10 +274,10 @@ namespace IndigoStitcher
                 // is never applied back to the images.
                 GetContours(contoursAB, ChainApproxMethod.ChainApproxNone, ref rect);
                 Image<Gray, byte> temp2 = image.Copy();
-                Image<Gray, byte> Empty = MergeGradientVertical(tempA, tempB);
+                Image<Gray, byte> Blend = MergeGradientVertical(tempA, tempB);
                 // The blend is written into the copy of image where both outlines overlap, and
                 // image takes that copy.
-                Empty.Copy(temp2, contoursAB);
+                Blend.Copy(temp2, contoursAB);
                 image = temp2.Copy();
                 image.ROI = Rectangle.Empty;
             }
@@ -1336,24 +1332,22 @@ namespace IndigoStitcher
         public static Size DetermineMaximumSize(Image<Gray, byte> image1, Image<Gray, byte> image2, 
             Enums.CornerFading CornerFadingType, ref PointF[] destinationPoints, ref int ShiftY, ref int ShiftX)
         {
-            // The seeds are deliberately reversed. "maximumPoint" starts at MaxValue and tracks
-            // the smallest coordinate, and "minimumPoint" starts at MinValue and tracks the
-            // largest. An empty array leaves these seeds in place, and the index reads further
-            // down then throw.
+            // An empty array leaves the MaxValue and MinValue seeds in place, and the index reads
+            // further down then throw.
             Size sizeMax = image1.Size;
-            float maximumPointX = Single.MaxValue;
-            float maximumPointY = Single.MaxValue;
-            float minimumPointX = Single.MinValue;
-            float minimumPointY = Single.MinValue;
+            float minimumPointX = Single.MaxValue;
+            float minimumPointY = Single.MaxValue;
+            float maximumPointX = Single.MinValue;
+            float maximumPointY = Single.MinValue;
             int counter = 0;
             foreach (PointF point in destinationPoints)
             {
                 Console.WriteLine("Point [" + counter.ToString() + "] " + point.ToString());
                 counter++;
-                if (point.X < maximumPointX) maximumPointX = point.X;
-                if (point.X > minimumPointX) minimumPointX = point.X;
-                if (point.Y < maximumPointY) maximumPointY = point.Y;
-                if (point.Y > minimumPointY) minimumPointY = point.Y;
+                if (point.X < minimumPointX) minimumPointX = point.X;
+                if (point.X > maximumPointX) maximumPointX = point.X;
+                if (point.Y < minimumPointY) minimumPointY = point.Y;
+                if (point.Y > maximumPointY) maximumPointY = point.Y;
             }
             
             PointF point1 = destinationPoints[0];
@@ -1419,11 +1413,11 @@ namespace IndigoStitcher
             }
             // Width runs from min(smallest X, 0) to max(largest X, image1.Width). For corners
             // spanning X from -30 to 900 over a 1000-wide image, the width is 1000 - (-30) = 1030.
-            int maxWidth = (int)Math.Max(minimumPointX, image1.Width);
-            int maxHeight = (int)Math.Max(minimumPointY, image1.Height);
+            int maxWidth = (int)Math.Max(maximumPointX, image1.Width);
+            int maxHeight = (int)Math.Max(maximumPointY, image1.Height);
 
-            int minWidth = (int)Math.Min(maximumPointX, 0);
-            int minHeight = (int)Math.Min(maximumPointY, 0);
+            int minWidth = (int)Math.Min(minimumPointX, 0);
+            int minHeight = (int)Math.Min(minimumPointY, 0);
 
             int width = maxWidth - minWidth;
             int height = maxHeight - minHeight;

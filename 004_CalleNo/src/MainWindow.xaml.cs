@@ -398,9 +398,9 @@ namespace CalleNo
 
             CurrentStatus.SetWorkingData(folder.SelectedPath, CurrentDataType.Directory);
             customStitcher.LoadImages(folder.SelectedPath, (int)sldImagesPerRow.Value, 0.5, Settings.Default.InvertHorizontalStitching, Settings.Default.InvertVerticalStitching);
-            // Columns counts the rows of tiles and Rows the tiles in each; a tile is nudged onto the one before it.
-            cmbStitchRow.ItemsSource = Enumerable.Range(0, customStitcher.Columns).ToList();
-            cmbStitchCol.ItemsSource = Enumerable.Range(1, Math.Max(customStitcher.Rows - 1, 0)).ToList();
+            // A tile is nudged onto the one before it.
+            cmbStitchRow.ItemsSource = Enumerable.Range(0, customStitcher.Rows).ToList();
+            cmbStitchCol.ItemsSource = Enumerable.Range(1, Math.Max(customStitcher.Columns - 1, 0)).ToList();
             cmbStitchRow.SelectedIndex = cmbStitchCol.SelectedIndex = 0;
         }
 
