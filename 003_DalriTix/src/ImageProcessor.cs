@@ -63,7 +63,7 @@ public class ImageProcessor
                 SavingVars.SaveImgPrefix, counter, SavingVars.SaveImgType, true));
             // Progress is reported before counter is incremented. With 4 files this sends 0, 25,
             // 50, 75, and the loop ends without a 100.
-            ImageProcessorSaveWorker.ReportProgress((int)(counter * 100 / count));
+            ImageProcessorSaveWorker.ReportProgress(counter * 100 / count);
             // The image loaded from disk is disposed above, the processed copy here.
             img.Dispose();
             counter++;
@@ -126,11 +126,11 @@ public class ImageProcessor
     /// </summary>
     public void AppendImages(string[] ImageArray)
     {
-        foreach (var file1 in ImageArray)
+        foreach (var imagePath in ImageArray)
         {
-            if (File.Exists(file1))
+            if (File.Exists(imagePath))
             {
-                var file = new FileInfo(file1);
+                var file = new FileInfo(imagePath);
                 ImageFolderPath = file.DirectoryName;
                 Console.WriteLine(file.Extension);
                 var extension = file.Extension.ToLowerInvariant();
@@ -139,8 +139,8 @@ public class ImageProcessor
                 {
                     try
                     {
-                        Images.Add(file1);
-                        Console.WriteLine("Image loaded " + file1);
+                        Images.Add(imagePath);
+                        Console.WriteLine("Image loaded " + imagePath);
                     }
                     catch
                     {
@@ -303,7 +303,7 @@ public class ImageProcessor
         public class ThreshsoldSegmentClass
         {
             public ThresholdType thresholdType = ThresholdType.BinaryInv;
-            public double[] ThreshLimits = { 00, 100 };
+            public double[] ThreshLimits = { 0, 100 };
             public bool SubtractImage = false;
             public bool SetBackgroundWhite = false;
             public bool Dilate = false;
@@ -359,9 +359,7 @@ public class ImageProcessor
     {
         // ColourMaps puts None at 0, so each map sits one above its ColorMapType. Autumn (1)
         // becomes 0. None gives -1.
-        var Colour = (ColorMapType)((int)colourMaps - 1);
-
-        return Colour;
+        return (ColorMapType)((int)colourMaps - 1);
     }
     
 

@@ -69,9 +69,7 @@ public static class DirectoryTools
             // ignored
         }
 
-        var NumberofFiles = tempList.Count();
-
-        return NumberofFiles;
+        return tempList.Count();
     }
 
     public static List<string> GetImageFiles(string Folder, bool EnemurateDirectory = false)
@@ -95,9 +93,7 @@ public static class DirectoryTools
             // ignored
         }
 
-        var returnList = tempList.ToList();
-
-        return returnList;
+        return tempList;
     }
 
     public static List<string> GetFolders(string Folder)
@@ -106,14 +102,12 @@ public static class DirectoryTools
 
         // Only immediate subfolders are returned. A folder just created by the check returns an
         // empty list.
-        var files = Directory.GetDirectories(Folder);
-        return files.ToList();
+        return Directory.GetDirectories(Folder).ToList();
     }
 
     public static bool ConditionalImageCount(string Folder, int NumberOfImages)
     {
-        var Result = GetNumberofFiles(Folder) >= NumberOfImages;
-        return Result;
+        return GetNumberofFiles(Folder) >= NumberOfImages;
     }
 
     public static string ImageSavePathCreator(string BaseDirectory, string ImagePrefix, int ImageNumber,
