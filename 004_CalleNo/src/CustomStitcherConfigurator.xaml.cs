@@ -268,11 +268,11 @@ namespace CalleNo
                 ColOffset[i] = new System.Drawing.Point((int)NudgeXCol, (int)NudgeYCol);
             }
 
-            double brightness = 1;
+            double resize = 1;
 
             // Width and height come from the last loaded tile, so all tiles in Path are taken to
             // share that size.
-            indigoStitcher.CreateFromCustom(ImageWidth, ImageHeight, IndigoStitcher.ToolsOpenCV.GetTotalImages(Path, (int)updnImagesPerRow.Value.Value), (int)updnImagesPerRow.Value.Value, brightness, MainViewModel.InvertVertical, MainViewModel.InvertHorizontal, false, this.MainViewModel.ColBlendingEnabled, this.MainViewModel.RowBlendingEnabled, new int[] { (int)this.MainViewModel.ColBlending, (int)this.MainViewModel.RowBlending }, (IndigoStitcher.Enums.GrayColours)MainViewModel.BGColour, RowOffset, ColOffset, MainViewModel.BlendMode);
+            indigoStitcher.CreateFromCustom(ImageWidth, ImageHeight, IndigoStitcher.ToolsOpenCV.GetTotalImages(Path, (int)updnImagesPerRow.Value.Value), (int)updnImagesPerRow.Value.Value, resize, MainViewModel.InvertVertical, MainViewModel.InvertHorizontal, false, this.MainViewModel.ColBlendingEnabled, this.MainViewModel.RowBlendingEnabled, new int[] { (int)this.MainViewModel.ColBlending, (int)this.MainViewModel.RowBlending }, (IndigoStitcher.Enums.GrayColours)MainViewModel.BGColour, RowOffset, ColOffset, MainViewModel.BlendMode);
             // The detach-then-attach order keeps one subscription per handler even when the same
             // stitcher is reused.
             indigoStitcher.UIUpdate -= IndigoStitcher_UIUpdate2;
@@ -347,9 +347,9 @@ namespace CalleNo
                     ColOffset[i] = new System.Drawing.Point((int)NudgeXCol, (int)NudgeYCol);
                 }
 
-                double brightness = 1;
+                double resize = 1;
 
-                indigoStitcher.CreateFromCustom(ImageWidth, ImageHeight, IndigoStitcher.ToolsOpenCV.GetTotalImages(Path, (int)updnImagesPerRow.Value.Value), (int)updnImagesPerRow.Value.Value, brightness, MainViewModel.InvertVertical, MainViewModel.InvertHorizontal, false, this.MainViewModel.ColBlendingEnabled, this.MainViewModel.RowBlendingEnabled, new int[] { (int)MainViewModel.ColBlending, (int)MainViewModel.RowBlending }, (IndigoStitcher.Enums.GrayColours)MainViewModel.BGColour, RowOffset, ColOffset, MainViewModel.BlendMode);
+                indigoStitcher.CreateFromCustom(ImageWidth, ImageHeight, IndigoStitcher.ToolsOpenCV.GetTotalImages(Path, (int)updnImagesPerRow.Value.Value), (int)updnImagesPerRow.Value.Value, resize, MainViewModel.InvertVertical, MainViewModel.InvertHorizontal, false, this.MainViewModel.ColBlendingEnabled, this.MainViewModel.RowBlendingEnabled, new int[] { (int)MainViewModel.ColBlending, (int)MainViewModel.RowBlending }, (IndigoStitcher.Enums.GrayColours)MainViewModel.BGColour, RowOffset, ColOffset, MainViewModel.BlendMode);
                 // Removing the handler before adding it keeps it from being attached twice, which
                 // would run the update twice per event.
                 indigoStitcher.UIUpdate -= IndigoStitcher_UIUpdate;
@@ -400,7 +400,6 @@ namespace CalleNo
         /// </summary>
         private void Bw_DoWork(object sender, DoWorkEventArgs e)
         {
-            var indigoStitcher1 = e.Argument as IndigoStitcher.StitcherIndigo;
             // Rows 0 and 1 are stitched one after the other with the same blend settings, so they
             // can later be aligned to each other as two tiles.
             var img1 = indigoStitcher.ApplyStitchRow(Path, 0, (int)this.MainViewModel.ColBlending, (int)this.MainViewModel.RowBlending, this.MainViewModel.RowBlendingEnabled, this.MainViewModel.ColBlendingEnabled, (IndigoStitcher.Enums.GrayColours)this.MainViewModel.BGColour);
@@ -595,12 +594,12 @@ namespace CalleNo
             }
         }
 
-        public void SetImage(int Image, int nudgeX, int nudgeY)
+        public void SetImage(int Image, int left, int top)
         {
             if (canvas.Children.Count > Image)
             {
-                Canvas.SetLeft(canvas.Children[Image], nudgeX);
-                Canvas.SetTop(canvas.Children[Image], nudgeY);
+                Canvas.SetLeft(canvas.Children[Image], left);
+                Canvas.SetTop(canvas.Children[Image], top);
                 double Y0 = Canvas.GetTop(canvas.Children[0]);
                 double Y1 = Canvas.GetTop(canvas.Children[1]);
                 double X0 = Canvas.GetLeft(canvas.Children[0]);
@@ -615,11 +614,11 @@ namespace CalleNo
             }
         }
 
-        public void SetImageX(int Image, int nudgeX)
+        public void SetImageX(int Image, int left)
         {
             if (canvas.Children.Count > Image)
             {
-                Canvas.SetLeft(canvas.Children[Image], nudgeX);
+                Canvas.SetLeft(canvas.Children[Image], left);
                 double Y0 = Canvas.GetTop(canvas.Children[0]);
                 double Y1 = Canvas.GetTop(canvas.Children[1]);
                 double X0 = Canvas.GetLeft(canvas.Children[0]);
@@ -634,11 +633,11 @@ namespace CalleNo
             }
         }
 
-        public void SetImageY(int Image, int nudgeY)
+        public void SetImageY(int Image, int top)
         {
             if (canvas.Children.Count > Image)
             {
-                Canvas.SetTop(canvas.Children[Image], nudgeY);
+                Canvas.SetTop(canvas.Children[Image], top);
                 double Y0 = Canvas.GetTop(canvas.Children[0]);
                 double Y1 = Canvas.GetTop(canvas.Children[1]);
                 double X0 = Canvas.GetLeft(canvas.Children[0]);

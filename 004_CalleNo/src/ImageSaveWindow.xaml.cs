@@ -107,7 +107,7 @@ namespace CalleNo
             if (updnDistancePerPixel != null)
             {
                 // Only the third format, index 2, uses a pixel spacing.
-                if (cmbFileFormat.SelectedIndex == 2)
+                if (cmbFileFormat.SelectedIndex == (int)MiteRex.Properties.ImgType.TIF)
                 {
                     updnDistancePerPixel.IsEnabled = true;
                 }

@@ -361,7 +361,7 @@ namespace CalleNo
 
             indigoStitcher.CreateFromCustom(first.Width, first.Height, IndigoStitcher.ToolsOpenCV.GetTotalImages(path, perRow), perRow, 1,
                 Settings.Default.InvertVerticalStitching, Settings.Default.InvertHorizontalStitching, false, true, true,
-                new int[] { (int)Settings.Default.StitchHorizontalBlend, (int)Settings.Default.StitchVerticalBlend },
+                new int[] { Settings.Default.StitchHorizontalBlend, Settings.Default.StitchVerticalBlend },
                 IndigoStitcher.Enums.GrayColours.Black, RowOffset, ColOffset, Settings.Default.StitchingMode);
             StartStitch("Custom stitch " + path);
             indigoStitcher.ApplyStichAsIs(path);
