@@ -31,11 +31,11 @@ namespace MiteRex.HighLevelDeviceControl
         /// This function will activate and create the selected type of xstage (0 = cool muscle ) (1 = faulhauber)
         /// on the selected port. 
         /// </summary>
-        /// <param name="XStage"></param>
+        /// <param name="MotorType"></param>
         /// <param name="COMPORT"></param>
-        public int Init (MotorTypes XStage, ref string ID_ERROR, string COMPORT, decimal StepSize, decimal operationalSpeed = 10  )
+        public int Init (MotorTypes MotorType, ref string ID_ERROR, string COMPORT, decimal StepSize, decimal operationalSpeed = 10  )
         {
-            Properties = new MotorProperties( (int)XStage, COMPORT );
+            Properties = new MotorProperties( (int)MotorType, COMPORT );
             int ERROR = 0;
 
             //Makes sure there are no currently connected motors of the selected type
@@ -44,7 +44,7 @@ namespace MiteRex.HighLevelDeviceControl
 
    
                 #region Cool Muscle Init Cod
-                if (XStage == MotorTypes.CoolMuscle)
+                if (MotorType == MotorTypes.CoolMuscle)
                 {
 
                         xStagePort = new SerialPort(COMPORT, 38400, Parity.None, 8, StopBits.One);
@@ -71,7 +71,7 @@ namespace MiteRex.HighLevelDeviceControl
                 #endregion
                 #region FH Init Code
 
-                else if (XStage == MotorTypes.Faulhauber)
+                else if (MotorType == MotorTypes.Faulhauber)
                 {
 
 
@@ -80,7 +80,7 @@ namespace MiteRex.HighLevelDeviceControl
                         xStagePort.WriteTimeout = 500;
              
                         ERROR = FH.init(ref ID_ERROR, xStagePort);
-                        Properties = new MotorProperties((int)XStage, COMPORT);
+                        Properties = new MotorProperties((int)MotorType, COMPORT);
                     
 
                     if (ERROR == 0)
