@@ -17,7 +17,7 @@ namespace MiteRex.HighLevelDeviceControl
         public delegate void Error(object sender, EventArgs e);
         public event Error MotorError;
         private delegate void LineReceivedEvent(string line);
-        public MotorProperties Properties = new MotorProperties(0, "");
+        public MotorProperties Properties = new MotorProperties((int)MotorTypes.CoolMuscle, "");
         private SerialPort xyStagePort;
 
         public XYStage()
@@ -32,7 +32,7 @@ namespace MiteRex.HighLevelDeviceControl
                 xyStagePort = new SerialPort(COMPORT, 38400, Parity.None, 8, StopBits.One);
                 xyStagePort.ReadTimeout = 1000;
                 Result = XY.init(ref ID_ERROR, xyStagePort);
-                Properties = new MotorProperties(0, COMPORT);
+                Properties = new MotorProperties((int)MotorTypes.CoolMuscle, COMPORT);
                 if (Result == 0)
                 {
                     Properties.StepSize = StepSize;
@@ -56,8 +56,7 @@ namespace MiteRex.HighLevelDeviceControl
         public decimal CalculateImagePoints(decimal[] Img1, decimal[] Img2)
         {
             MontageSequenceProperties.Image1PosAdd(Img1);
-            decimal NextSpacing = MontageSequenceProperties.Image2PosAdd(Img2);
-            return NextSpacing;
+            return MontageSequenceProperties.Image2PosAdd(Img2);
         }
 
         #endregion
@@ -207,7 +206,7 @@ namespace MiteRex.HighLevelDeviceControl
                 {
                     MontageSequenceProperties.SetPosition(Position);
                     decimal[] Points = MontageSequenceProperties.GetPositionPoints(Position);
-                    Move(Points, (decimal)50, 30, 30);
+                    Move(Points, 50, 30, 30);
                 }
                 else
                     throw new Exception("Index out of positional points array");
@@ -221,7 +220,7 @@ namespace MiteRex.HighLevelDeviceControl
             if (MontageSequenceProperties.dict.Count != 0)
             {
                 decimal[] Points = MontageSequenceProperties.PositionNext();
-                Move(Points, (decimal)50, 30, 30);
+                Move(Points, 50, 30, 30);
             }
             else
                 throw new Exception("Montage poositions not initialised");
@@ -234,7 +233,7 @@ namespace MiteRex.HighLevelDeviceControl
             if (MontageSequenceProperties.dict.Count != 0)
             {
                 decimal[] Points = MontageSequenceProperties.PositionPrevious();
-                Move(Points, (decimal)50, 30, 30);
+                Move(Points, 50, 30, 30);
             }
             else
                 throw new Exception("Montage poositions not initialised");

@@ -24,8 +24,7 @@ namespace MiteRex.HighLevelDeviceControl
         /// </summary>
         public double CalculateZValues(double ZSliceSize, double Sections)
         {
-            double stackHeight = ZSliceSize * Sections / 1000;
-            return stackHeight;
+            return ZSliceSize * Sections / 1000;
         }
         private System.Timers.Timer timerPosition = new System.Timers.Timer();
         #region
@@ -143,9 +142,7 @@ namespace MiteRex.HighLevelDeviceControl
 
         public void SetExperimentPrepareMoveHeight(decimal ExperimentHeight, decimal PrepareHeight)
         {
-            decimal[] ExperimentPrepareMoveSize = { ExperimentHeight, PrepareHeight };
-
-            Properties.ExperimentPrepareMoveSize = ExperimentPrepareMoveSize;
+            Properties.ExperimentPrepareMoveSize = new decimal[] { ExperimentHeight, PrepareHeight };
         }
         public int Move(int steps, Boolean isAbsolute = false)
         {

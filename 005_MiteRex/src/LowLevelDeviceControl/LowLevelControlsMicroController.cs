@@ -636,7 +636,7 @@ namespace MiteRex.LowLevelDeviceControl
             byte[] LightCommand = new byte[2];
             LightCommand[0] = (byte) 'c';
 
-            uint a = (uint)(k + m * 2 + n * 4);
+            uint a = k + m * 2 + n * 4;
 
             LightCommand[1] = (byte)(a);
 
@@ -1053,11 +1053,10 @@ namespace MiteRex.LowLevelDeviceControl
 
 
             //Setting Axis position
-            var posX = Convert.ToInt32(Position);
-            if(posX > 0)
-            MotorPort.WriteLine("LA-" + posX.ToString()); // Setting the absolute position of the xaxis using the modified value passed into the function
+            if(Position > 0)
+            MotorPort.WriteLine("LA-" + Position.ToString()); // Setting the absolute position of the xaxis using the modified value passed into the function
             else
-                MotorPort.WriteLine("LA" + Math.Abs(Convert.ToInt32(Position)).ToString());// Setting the absolute position of the xaxis using the modified value passed into the function
+                MotorPort.WriteLine("LA" + Math.Abs(Position).ToString());// Setting the absolute position of the xaxis using the modified value passed into the function
             MotorPort.WriteLine("M");  // Executes the native TMCL-IDE code of movement using the previously set positions and settings. 
 
         }

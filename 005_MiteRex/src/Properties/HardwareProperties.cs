@@ -38,13 +38,13 @@ namespace MiteRex.Properties{
             // Replaced on each call, so positions from an earlier plan never mix with the new one.
             dict=new Dictionary<decimal, decimal[]>();
             int index = 0;
-            for(int k = 0; k < Convert.ToDecimal(X); k++){
-                for(int j = 0; j < Convert.ToDecimal(Y); j++){
+            for(int k = 0; k < X; k++){
+                for(int j = 0; j < Y; j++){
                     rVal = new decimal[2];
                     // Incremented before Add, so the first tile is key 1 and key 0 never exists.
                     index++;
-                    decimal Xposition = Home[0] + Convert.ToDecimal(space) * k;
-                    decimal Yposition = Home[1] + Convert.ToDecimal(space) * j;
+                    decimal Xposition = Home[0] + space * k;
+                    decimal Yposition = Home[1] + space * j;
                     rVal[0] = Xposition;
                     rVal[1] = Yposition;
                     dict.Add(index, rVal);
@@ -59,8 +59,7 @@ namespace MiteRex.Properties{
         }
         public decimal Image2PosAdd(decimal[] pos){
             Image2Pos = pos;
-            decimal dist = CalculateDistance();
-            return dist;
+            return CalculateDistance();
         }
         /// <summary>
         /// Sum of the two axis differences; a move on both axes throws, so at least one difference
@@ -85,7 +84,7 @@ namespace MiteRex.Properties{
         public decimal[] GetPositionPoints(int Position){
             position = Position;
             decimal[] xy = new decimal[]{0,0};
-            if(position < Convert.ToInt32(XImages) * Convert.ToInt32(YImages) + 1){
+            if(position < XImages * YImages + 1){
             }else{
                 position = 1;
             }
@@ -98,7 +97,7 @@ namespace MiteRex.Properties{
         /// </summary>
         public decimal[] PositionNext(){
             decimal[] xy = new decimal[]{0,0};
-            if(position < (Convert.ToInt32(XImages) * Convert.ToInt32(YImages))){
+            if(position < (XImages * YImages)){
                 position = position+1;
             }else{
                 position = 1;

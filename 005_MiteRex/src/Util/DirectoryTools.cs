@@ -53,7 +53,7 @@ namespace MiteRex.Util{
                 
                 string json = JsonConvert.SerializeObject(Class);
                 using(StreamWriter sw = new StreamWriter(SavePath,true)){
-                    sw.WriteLine(json.ToString());
+                    sw.WriteLine(json);
                     sw.Close();
                 }
             }
@@ -63,8 +63,7 @@ namespace MiteRex.Util{
             /// </summary>
             public static void CollectExperimentJSON(ref ExperimentProperties Class, string ReadPath){
                 string input = File.ReadAllText(ReadPath);
-                ExperimentProperties inputVal = JsonConvert.DeserializeObject<ExperimentProperties>(input);
-                Class = inputVal;
+                Class = JsonConvert.DeserializeObject<ExperimentProperties>(input);
             }
         }
     }

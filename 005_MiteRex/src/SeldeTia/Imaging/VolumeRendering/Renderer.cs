@@ -80,7 +80,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
             public int currentImageNumber = 0;
             public MiteRex.Properties.ImageSavingInformation imageSaveInfo;
 
-            public decimal ScaleFactor = (decimal)1;
+            public decimal ScaleFactor = 1;
         }
 
         public void SetSpecular(double SpecularValue , double SpecularPower)
@@ -127,8 +127,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
             {
                 // Each slice is read as 8-bit grayscale. The reader later takes one scalar
                 // component, and the 0 to 255 colour and opacity points assume this range.
-                Mat src2 = CvInvoke.Imread(s, ImreadModes.Grayscale);
-                using (Mat src = src2)
+                using (Mat src = CvInvoke.Imread(s, ImreadModes.Grayscale))
                 {               
                     using (Mat dummy1 = new Mat())            
                     using (Mat dummy2 = new Mat())            
@@ -153,7 +152,7 @@ namespace SeldeTia.Imaging.VolumeRendering {
                         // The new size is computed in decimal and rounded by Convert.ToInt32. With
                         // a width of 1001 and ScaleFactor 0.5 the result is 500, because 500.5
                         // rounds to even. The axis ranges assume width times factor.
-                        CvInvoke.Resize(src , src, new Size(Convert.ToInt32(inputs.ScaleFactor * (decimal)src.Width), Convert.ToInt32(inputs.ScaleFactor * (decimal)src.Height)));
+                        CvInvoke.Resize(src , src, new Size(Convert.ToInt32(inputs.ScaleFactor * src.Width), Convert.ToInt32(inputs.ScaleFactor * src.Height)));
 
 
                         // The output name is built from the running image number, so files from
